@@ -17,6 +17,7 @@ namespace Torrozo.Semi.Common
   
         private static string postFix;
         private static string equipmentName;
+        private static string logfilePrefix;
 
         private static string logPath;
 
@@ -30,6 +31,7 @@ namespace Torrozo.Semi.Common
         {
             SECsTracer.logPath = logPath;
             SECsTracer.equipmentName = equipmentName;
+            SECsTracer.logfilePrefix = logfilePrefix;
             SECsTracer.postFix = DateTime.Now.ToString("ddMMyyyy");
             SECsTracer.maxFileLength = maxFileLength;
             string fileName = logPath + @"\" + logfilePrefix + "-" + equipmentName + "-" + postFix + ".log";
@@ -95,7 +97,7 @@ namespace Torrozo.Semi.Common
 
             if (Trace.Listeners.Count > 1)
             {
-                string newFileName = logPath + "\\APP-" + equipmentName + "-" + newPostFix + ".log";
+                string newFileName = logPath + "\\" + logfilePrefix + "-" + equipmentName + "-" + newPostFix + ".log";
 
                 if (admini)
                 {
