@@ -2938,6 +2938,7 @@ namespace Torrozo.Semi.Compiler
       /// </summary>
       public void Dispose()
       {
+         timerQueue.Dispose();
          secsServer.CloseConnection();
          secsServer.Dispose();
          secsServer = null;

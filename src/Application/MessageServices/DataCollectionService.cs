@@ -41,8 +41,8 @@ namespace Torrozo.Semi.Application.MessageServices
         {
             var message = CreateMessage(true, 6, 1);
             message.DataItem.AddList();
-            message.DataItem[0].Add("TRID", traceId, EquipmentModel.SecsItemFormats.trid);
-            message.DataItem[0].Add("SMPLN", sampleNumber, EquipmentModel.SecsItemFormats.smpln);
+            message.DataItem[0].Add("TRID", traceId, (SECsFormat)EquipmentModel.SecsItemFormats.trid);
+            message.DataItem[0].Add("SMPLN", sampleNumber, (SECsFormat)EquipmentModel.SecsItemFormats.smpln);
             message.DataItem[0].Add("STIME", sampleTime, SECsFormat.Ascii);
             // The nested list is reached by the name "Ln" on the next line, so it must be added
             // after the three fixed items.
@@ -76,7 +76,7 @@ namespace Torrozo.Semi.Application.MessageServices
 
             var requiredData = message.DataItem;
             requiredData.Add("CEID");
-            requiredData["CEID"].Format = EquipmentModel.SecsItemFormats.ceid;
+            requiredData["CEID"].Format = (SECsFormat)EquipmentModel.SecsItemFormats.ceid;
             requiredData["CEID"].Value = eventId;
 
             return message;
@@ -233,10 +233,10 @@ namespace Torrozo.Semi.Application.MessageServices
                             message.DataItem.Add("Ln");
                             message.DataItem["Ln"].Format = SECsFormat.List;
                             message.DataItem["Ln"].Add("DATAID");
-                            message.DataItem["Ln"]["DATAID"].Format = EquipmentModel.SecsItemFormats.dataid;
+                            message.DataItem["Ln"]["DATAID"].Format = (SECsFormat)EquipmentModel.SecsItemFormats.dataid;
                             message.DataItem["Ln"]["DATAID"].Value = GetDataId();
                             message.DataItem["Ln"].Add("CEID");
-                            message.DataItem["Ln"]["CEID"].Format = EquipmentModel.SecsItemFormats.ceid;
+                            message.DataItem["Ln"]["CEID"].Format = (SECsFormat)EquipmentModel.SecsItemFormats.ceid;
                             message.DataItem["Ln"]["CEID"].Value = reportingCeid.id;
                             // Tag repeats the id alongside the formatted value.
                             message.DataItem["Ln"]["CEID"].Tag = reportingCeid.id;
@@ -249,7 +249,7 @@ namespace Torrozo.Semi.Application.MessageServices
                                 // within it, so items are added in this order.
                                 message.DataItem["Ln"]["Ln"][i].Format = SECsFormat.List;
                                 message.DataItem["Ln"]["Ln"][i].Add("RPTID");
-                                message.DataItem["Ln"]["Ln"][i][0].Format = EquipmentModel.SecsItemFormats.rptid;
+                                message.DataItem["Ln"]["Ln"][i][0].Format = (SECsFormat)EquipmentModel.SecsItemFormats.rptid;
                                 var rptidObject = reportingCeid.RPTIDCollection[i];
                                 message.DataItem["Ln"]["Ln"][i][0].Value = rptidObject.id;
                                 message.DataItem["Ln"]["Ln"][i][0].Tag = rptidObject.id;
@@ -322,11 +322,11 @@ namespace Torrozo.Semi.Application.MessageServices
             message.DataItem.Add("Ln");
             message.DataItem["Ln"].Format = SECsFormat.List;
             message.DataItem["Ln"].Add("DATAID");
-            message.DataItem["Ln"]["DATAID"].Format = EquipmentModel.SecsItemFormats.dataid;
+            message.DataItem["Ln"]["DATAID"].Format = (SECsFormat)EquipmentModel.SecsItemFormats.dataid;
             // Every call takes a fresh DATAID from GetDataId.
             message.DataItem["Ln"]["DATAID"].Value = GetDataId();
             message.DataItem["Ln"].Add("CEID");
-            message.DataItem["Ln"]["CEID"].Format = EquipmentModel.SecsItemFormats.ceid;
+            message.DataItem["Ln"]["CEID"].Format = (SECsFormat)EquipmentModel.SecsItemFormats.ceid;
             message.DataItem["Ln"]["CEID"].Value = eventId;
             message.DataItem["Ln"]["CEID"].Tag = eventId;
             message.DataItem["Ln"].Add("Ln");
@@ -338,7 +338,7 @@ namespace Torrozo.Semi.Application.MessageServices
                     message.DataItem["Ln"]["Ln"].Add("Ln");
                     message.DataItem["Ln"]["Ln"][i].Format = SECsFormat.List;
                     message.DataItem["Ln"]["Ln"][i].Add("RPTID");
-                    message.DataItem["Ln"]["Ln"][i][0].Format = EquipmentModel.SecsItemFormats.rptid;
+                    message.DataItem["Ln"]["Ln"][i][0].Format = (SECsFormat)EquipmentModel.SecsItemFormats.rptid;
                     var rptidObject = reportingCeid.RPTIDCollection[i];
                     message.DataItem["Ln"]["Ln"][i][0].Value = rptidObject.id;
                     message.DataItem["Ln"]["Ln"][i][0].Tag = rptidObject.id;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using System.Text;
 using Torrozo.Semi.Common.ToolModel;
-using Torrozo.Semi.Common.Message;
 using Torrozo.Semi.Application.Objects.ObjectService;
 using Torrozo.Semi.Common;
 

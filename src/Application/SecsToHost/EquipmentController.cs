@@ -4147,7 +4147,7 @@ namespace Torrozo.Semi.Application.SecsToHost
             try
             {
                 LicSerializer licSerializer = new LicSerializer();
-                License license = licSerializer.Deserialize(_equipmentModel.License.licensePath);
+                Semi.Common.Lkm.License license = licSerializer.Deserialize(_equipmentModel.License.licensePath);
                 LicenseVerifer licenseVerifier = new LicenseVerifer();
 
                 this.ActivityTrace(Severity.Info, "License Signature: " + license.Signature);

@@ -11,7 +11,7 @@ using System.Timers;
 using Torrozo.Semi.Application.Exceptions;
 using Torrozo.Semi.Common;
 using Torrozo.Semi.Common.ToolModel;
-using Torrozo.Semi.Application.MessageServices.WaferMappingService;
+using static Torrozo.Semi.Application.MessageServices.WaferMappingService;
 
 using Torrozo.Semi.Compiler;
 
@@ -1205,15 +1205,15 @@ namespace Torrozo.Semi.Application.SecsToHost
 				int columnCount = secondary.DataItem[0][10].ToInt();
 				S12WaferMap wafer = Services.WaferMapping.CreateS12WaferMap(wafermap.MID, rowCount, columnCount);
 				wafer.IDTYP = (WaferMapIDTYP)secondary.DataItem[0][1].ToInt();
-				if (secondary.DataItem[0][2].Value.ToString() != this.SECsNull)
+				if (secondary.DataItem[0][2].Value.ToString() != SECsNull)
 				{
 					wafer.FNLOC = (WaferMapFNLOC)secondary.DataItem[0][2].ToInt();
 				}
-				if (secondary.DataItem[0][3].Value.ToString() != this.SECsNull)
+				if (secondary.DataItem[0][3].Value.ToString() != SECsNull)
 				{
 					wafer.ORLOC = (WaferMapORLOC)secondary.DataItem[0][3].ToInt();
 				}
-				if (secondary.DataItem[0][4].Value.ToString() != this.SECsNull)
+				if (secondary.DataItem[0][4].Value.ToString() != SECsNull)
 				{
 					wafer.RPSEL = secondary.DataItem[0][4].ToInt();
 				}
@@ -1233,15 +1233,15 @@ namespace Torrozo.Semi.Application.SecsToHost
 						}
 					}
 				}
-				if (secondary.DataItem[0][6].Value.ToString() != this.SECsNull)
+				if (secondary.DataItem[0][6].Value.ToString() != SECsNull)
 				{
 					wafer.DUTMS = secondary.DataItem[0][6].ToString();
 				}
-				if(secondary.DataItem[0][7].Value.ToString() != this.SECsNull)
+				if(secondary.DataItem[0][7].Value.ToString() != SECsNull)
 				{
 					wafer.XDIES = secondary.DataItem[0][7].ToInt();
 				}
-				if(secondary.DataItem[0][8].Value.ToString() != this.SECsNull)
+				if(secondary.DataItem[0][8].Value.ToString() != SECsNull)
 				{
 					wafer.YDIES = secondary.DataItem[0][8].ToInt();
 				}

@@ -218,6 +218,8 @@ namespace Torrozo.Semi.Compiler.Common
 
         public void Clear()
         {
+            foreach (SECsTimer secsTimer in timers.Values)
+                secsTimer.Dispose();
             timers.Clear();
         }
 
