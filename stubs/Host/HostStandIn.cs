@@ -40,6 +40,8 @@ namespace Torrozo.Semi.Stubs.Host
         public short DeviceId { get; set; }
         public SECsCompiler Compiler { get { return compiler; } }
         public bool IsConnected { get { return selected.WaitOne(0); } }
+        /// <summary>While set, equipment primaries get no reply (the equipment's T3 then expires).</summary>
+        public bool Silent { get; set; }
 
         /// <summary>Starts connecting (retried every T5) and waits until the session is selected.</summary>
         public bool Connect(int timeoutMs = 10000)
@@ -138,7 +140,7 @@ namespace Torrozo.Semi.Stubs.Host
         {
             SECsTransaction transaction = e.Transaction;
             Receive(transaction.Primary, transaction.NeedReply);
-            if (!transaction.NeedReply)
+            if (!transaction.NeedReply || Silent)
                 return;
             string sml;
             lock (replies)

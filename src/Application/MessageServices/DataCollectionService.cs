@@ -201,8 +201,7 @@ namespace Torrozo.Semi.Application.MessageServices
                     {
                         var variable = report.ReportVariableCollection[j];
                         var svid = new VariableType();
-                        // Each entry is whatever the lookup returns, which is not null whenever
-                        // any variable collection has entries.
+                        // Each entry is whatever the lookup returns: null for an id no variable has.
                         svid = TraceGetVariableById(variable.id);
                         svidList[j] = svid;
                     }
@@ -413,9 +412,7 @@ namespace Torrozo.Semi.Application.MessageServices
                     return separateSvid;
             }
 
-            // With no match this returns the last entry examined, not null, so it is null only
-            // when all three collections are empty.
-            return separateSvid;
+            return null;
         }
 
         #endregion

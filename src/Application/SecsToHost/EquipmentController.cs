@@ -1487,13 +1487,13 @@ namespace Torrozo.Semi.Application.SecsToHost
         {
             if (transaction.Secondary.DataItem.Count != 1)
             {
-                InvalidSecsStructure(2, 34, transaction.Secondary.Header);
+                InvalidSecsStructure(2, 36, transaction.Secondary.Header);
                 return null;
             }
 
             SECsMessage lSelfSecondary = new SECsMessage();
             lSelfSecondary.Stream = 2;
-            lSelfSecondary.Function = 34;
+            lSelfSecondary.Function = 36;
 
             lSelfSecondary.DataItem.Add("LRACK");
             lSelfSecondary.DataItem["LRACK"].Format = SECsFormat.Binary;
@@ -3071,7 +3071,7 @@ namespace Torrozo.Semi.Application.SecsToHost
             if (_flag)
             {
                 _message.DataItem.Value = _item;
-                FireSecondaryEvent(SecondaryEventType.ProcessJobCreateEnhAck, transaction);
+                FireSecondaryEvent(SecondaryEventType.ProcessJobListEnhAck, transaction);
                 return _message;
             }
             return null;
@@ -3083,9 +3083,9 @@ namespace Torrozo.Semi.Application.SecsToHost
             SECsMessage _message = transaction.Secondary;
             
             _message.Stream = 16;
-            _message.Function = 21;
+            _message.Function = 22;
 
-            if (IsValidStructure(16, 21, transaction.Secondary.DataItem, 1, ref _flag))
+            if (IsValidStructure(16, 22, transaction.Secondary.DataItem, 1, ref _flag))
             {
                 _message.DataItem[0].Name = "PRJOBSPACE";                
             }
@@ -3819,10 +3819,6 @@ namespace Torrozo.Semi.Application.SecsToHost
             catch { }
         }
 
-        /// <summary>
-        /// The I1 and U1 cases check against the 16-bit ranges, so they accept more than a single
-        /// byte holds.
-        /// </summary>
         protected bool ValidateValue(object objvalue, SECSFormats format)
         {
             bool result;
@@ -3867,7 +3863,7 @@ namespace Torrozo.Semi.Application.SecsToHost
                 case SECSFormats.I1:
                     try
                     {
-                        Convert.ToInt16(objvalue.ToString());
+                        Convert.ToSByte(objvalue.ToString());
                         result = true;
                     }
                     catch
@@ -3925,7 +3921,7 @@ namespace Torrozo.Semi.Application.SecsToHost
                 case SECSFormats.U1:
                     try
                     {
-                        Convert.ToUInt16(objvalue.ToString());
+                        Convert.ToByte(objvalue.ToString());
                         result = true;
                     }
                     catch

@@ -329,9 +329,9 @@ namespace Torrozo.Semi.Application.SecsToHost
 			{
 				if (this.IsConnected)
 				{
+					this.SetCommDelayTimer();
 					SetCommunicationState(CommunicationState.WaitCRA);
 					this.EstablishCommunication();
-					this.SetCommDelayTimer();
 				}
 				else
 				{
@@ -439,6 +439,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 				case ("PortClosed"):
 					IsConnected = false;
 					SetCommunicationState(CommunicationState.Disabled);
+					ClearClockTimer();
 					return;
 				case ("Disconnected"):
 					IsConnected = false;
@@ -708,14 +709,14 @@ namespace Torrozo.Semi.Application.SecsToHost
 		}
 		public void SaveProcessProgramToDisk(string filename, byte[] body) 
 		{
-			if (processProgramPath != string.Empty)
+			if (!string.IsNullOrEmpty(processProgramPath))
 			{
 				try
 				{
 					lock (this)//prevent multiple process program downloading at same time
 					{
 						ActivityTrace(Severity.Info, "Saving Binary process program: "+filename+" to: "+processProgramPath);
-						filename = processProgramPath + "\\" + filename;
+						filename = Path.Combine(processProgramPath, filename);
 						FileStream fs = new FileStream(filename, FileMode.Create, FileAccess.Write);
 						BinaryWriter bw = new BinaryWriter(fs);
 						bw.Write(body);
@@ -735,10 +736,10 @@ namespace Torrozo.Semi.Application.SecsToHost
 		}
 		public void SaveProcessProgramToDisk(string filename, string body) 
 		{
-			if ( processProgramPath != string.Empty )
+			if ( !string.IsNullOrEmpty(processProgramPath) )
 			{
 				ActivityTrace(Severity.Info, "Saving Ascii process program: "+filename+" to: "+processProgramPath);
-				string fqFilename = processProgramPath + "\\" + filename;
+				string fqFilename = Path.Combine(processProgramPath, filename);
 				StreamWriter sw = System.IO.File.CreateText(fqFilename);
 				sw.Write(body);
 				sw.Close();
@@ -2635,7 +2636,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 			try
 			{
 				string basePath = Path.GetFullPath(processProgramPath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-				string fullPath = Path.GetFullPath(processProgramPath + "\\" + filename);
+				string fullPath = Path.GetFullPath(Path.Combine(processProgramPath, filename));
 				if (fullPath.StartsWith(basePath, StringComparison.OrdinalIgnoreCase))
 				{
 					return fullPath;
@@ -2655,7 +2656,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 				return;
 			}
 			SECsMessage message;
-			if (processProgramPath != string.Empty)
+			if (!string.IsNullOrEmpty(processProgramPath))
 			{
 				ActivityTrace(Severity.Info, "Received delete all process programs request");
 				DirectoryInfo dir = new DirectoryInfo(processProgramPath);
@@ -2674,7 +2675,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 					}
 					catch(Exception)
 					{
-						message = Services.ProcessProgram.DeleteProcessProgramAcknowledge(6); //denied
+						message = Services.ProcessProgram.DeleteProcessProgramAcknowledge(1); //denied
 						SendReply(message, secsTransaction.Id);
 					}
 				} 
@@ -2709,7 +2710,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 			}
 			else
 			{
-				message = Services.ProcessProgram.DeleteProcessProgramAcknowledge(6);  //denied
+				message = Services.ProcessProgram.DeleteProcessProgramAcknowledge(1);  //denied
 				SendReply(message, secsTransaction.Id);
 			}
 		}
@@ -2724,7 +2725,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 			ActivityTrace(Severity.Info, "Received current EPPD data request");
             SECsMessage message = Services.CustomMessage.CreateMessage(7, 20, false);
 			message.DataItem.AddList();
-			if (processProgramPath != string.Empty)
+			if (!string.IsNullOrEmpty(processProgramPath))
 			{
 				DirectoryInfo dir = new DirectoryInfo(processProgramPath);
 				FileInfo[] files = dir.GetFiles();

@@ -92,7 +92,8 @@ namespace Torrozo.Semi.Application.SecsToHost
         RequestOnlineReply = 42,
         SetAttributeDataReply = 43,
         TerminalRequestAck = 44,
-        UnlinkEventReportsReply = 45
+        UnlinkEventReportsReply = 45,
+        ProcessJobListEnhAck = 46
     }
 
     [Guid("9128E432-D47C-42FB-B2A4-439C7BDB78C0")]
