@@ -34,6 +34,19 @@ namespace TelmeRio.Tests
         }
 
         [Fact]
+        public void ModelsLoggerSettingsWriteTheSecsAndSmlLogs()
+        {
+            string log;
+            using (Gem gem = new Gem())
+            {
+                log = Path.Combine(gem.Dir, "log");
+                Assert.NotNull(gem.Host.Send("S1F1 W"));
+            }
+            Assert.Contains("Rx DataMessage", File.ReadAllText(Path.Combine(log, "SECS-EQ01.log")));
+            Assert.Contains("[H->E] S1F1 ", File.ReadAllText(Path.Combine(log, "SML-EQ01.log")));
+        }
+
+        [Fact]
         public void StreamRollsBeforePassingTheLimitAndKeepsMaxFileCountBackups()
         {
             string file = Path.Combine(dir, "s.log");

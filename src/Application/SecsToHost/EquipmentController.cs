@@ -249,7 +249,7 @@ namespace Torrozo.Semi.Application.SecsToHost
                 _isSecsLogger = this._equipmentModel.Logger.secsLogEnabled;
                 _isSmlLogger = this._equipmentModel.Logger.smlLogEnabled;
 
-                _secsCompiler = new SECsCompiler(SECsPortType.HSMS, mode, secsHsms, this._equipmentModel.Nameable.id, false, false, logPath);
+                _secsCompiler = new SECsCompiler(SECsPortType.HSMS, mode, secsHsms, this._equipmentModel.Nameable.id, _isSecsLogger, _isSmlLogger, logPath);
             }
             else
             {
@@ -269,7 +269,7 @@ namespace Torrozo.Semi.Application.SecsToHost
                 _isSecsLogger = this._equipmentModel.Logger.secsLogEnabled;
                 _isSmlLogger = this._equipmentModel.Logger.smlLogEnabled;
 
-                _secsCompiler = new SECsCompiler(SECsPortType.RS232, SECsConnectionMode.Passive, secsRs232, this._equipmentModel.Nameable.id, false, false, logPath);
+                _secsCompiler = new SECsCompiler(SECsPortType.RS232, SECsConnectionMode.Passive, secsRs232, this._equipmentModel.Nameable.id, _isSecsLogger, _isSmlLogger, logPath);
             }
 
             _secsCompiler.DeviceId = this.EquipmentModel.GemConnection.deviceId;
@@ -2202,8 +2202,8 @@ namespace Torrozo.Semi.Application.SecsToHost
                         message.Append("Conversation Timeout. ");
                         message.Append("Data were expected but none were received within a reasonable length of time. Resources have been cleared.\n");
 
-                        message.Append("MEXP: " + GetItemValue(transaction.Primary.DataItem[0]) + "\n");
-                        message.Append("EDID: " + GetItemValue(transaction.Primary.DataItem[1]));
+                        message.Append("MEXP: " + GetItemValue(transaction.Primary.DataItem[0][0]) + "\n");
+                        message.Append("EDID: " + GetItemValue(transaction.Primary.DataItem[0][1]));
                         break;      
                     }
             }
