@@ -180,6 +180,17 @@ namespace TelmeRio.Tests
         }
 
         [Fact]
+        public void HostTraceWithAnUnknownSvidIsRefusedAndNotRun()
+        {
+            using (Gem gem = new Gem(online: true))
+            {
+                gem.Host.SetReply("S6F2 <B 0>");
+                Assert.Equal("S2F24 <B 0x04>", Ask(gem, "S2F23 W <L <U4 7> <A \"000001\"> <U4 3> <U4 1> <L <U4 1100> <U4 9999>>>"));
+                Assert.Null(Sent(gem, 6, 1, 2500));
+            }
+        }
+
+        [Fact]
         public void ReportVariableUnknownToTheModelSendsNoOtherVariablesValue()
         {
             Action<XmlDocument> edit = doc =>

@@ -1680,9 +1680,6 @@ namespace Torrozo.Semi.Application.SecsToHost
 				SECsDataItem variableIds = secsTransaction.Primary.DataItem[0][4];	//VID
 				SECsDataItem variables = new SECsDataItem(SECsFormat.List);
 
-				SECsMessage message = Services.ControlDiagnostic.TraceInitializeAcknowledge(0);
-				SendReply(message, (int)secsTransaction.Id);	//Send S2F24 message
-
 				if(variableIds.Count!=0)
 				{
 					for(int i=0;i<variableIds.Count;i++)
@@ -1701,9 +1698,12 @@ namespace Torrozo.Semi.Application.SecsToHost
 							ActivityTrace(Severity.Error, "Invalid SVID: "+variableIds[i].ToString());
 							SECsMessage messageReq = Services.ControlDiagnostic.TraceInitializeAcknowledge(4);
 							SendReply(messageReq, (int)secsTransaction.Id);
+							return;
 						}
 					}
 				}
+				SECsMessage message = Services.ControlDiagnostic.TraceInitializeAcknowledge(0);
+				SendReply(message, (int)secsTransaction.Id);	//Send S2F24 message
 				this.traceManager.Register(traceId, dsper, totalSamples, reportGroupSize, variables);
 			}
 			catch (Exception ex)
