@@ -79,6 +79,30 @@ namespace TelmeRio.Tests
         }
 
         [Fact]
+        public void S2F43RefusesStream1AndEvenFunctionsPerEntry()
+        {
+            using (Gem gem = new Gem(online: true))
+            {
+                Assert.Equal("S2F44 <L <B 0x00> <L <L <U1 1> <B 0x01> <L>> <L <U1 6> <B 0x04> <L <U1 12>>>>>",
+                    HostStandIn.ToSml(gem.Host.Send("S2F43 W <L <L <U1 1> <L>> <L <U1 5> <L>> <L <U1 6> <L <U1 11> <U1 12>>>>")));
+                Assert.Equal(new object[] { "S5F*", "S6F11" }, gem.Controller.SpoolStreamFunction.ToArray());
+            }
+        }
+
+        [Fact]
+        public void DisabledEventIsNotSpooled()
+        {
+            using (Gem gem = SpoolingGem())
+            {
+                LoseHost(gem);
+                gem.Controller.SendCollectionEvent("PressureChanged");
+                gem.Controller.SendAndWait(gem.Controller.Services.DataCollection.EventReportSend("PressureChanged"), 1);
+                gem.Controller.SendCollectionEvent("ProcessingStateChanged");
+                Assert.Equal(new long[] { 4006, 4004 }, Spooled(gem));
+            }
+        }
+
+        [Fact]
         public void LosingTheHostSpoolsAndS6F23TransmitsInOrder()
         {
             using (Gem gem = SpoolingGem(capacity: "3", overWrite: "True", transmit: "2"))

@@ -2220,9 +2220,10 @@ namespace Torrozo.Semi.Application.SecsToHost
 					if (stream == "S1")
 					{
 						reply.DataItem[0][1].AddList();
-						reply.DataItem[0][1][index].Add("STRID", 1, SECsFormat.U1);
-						reply.DataItem[0][1][index].Add("STRACK", 1, SECsFormat.Binary);
-						reply.DataItem[0][1][index].AddList();
+						reply.DataItem[0][1][reply.DataItem[0][1].Count - 1].Add("STRID", 1, SECsFormat.U1);
+						reply.DataItem[0][1][reply.DataItem[0][1].Count - 1].Add("STRACK", 1, SECsFormat.Binary);
+						reply.DataItem[0][1][reply.DataItem[0][1].Count - 1].AddList();
+						continue;
 					}
 					SECsDataItem functionList = streamDataItem[1];
 					SECsDataItem replyList = new SECsDataItem(SECsFormat.List);
@@ -2248,10 +2249,10 @@ namespace Torrozo.Semi.Application.SecsToHost
 					if (replyList.Count > 0)
 					{
 						reply.DataItem[0][1].AddList();
-						reply.DataItem[0][1][index].Add("STRID", 1, SECsFormat.U1);
-						reply.DataItem[0][1][index].Add("STRACK", 4, SECsFormat.Binary);
-						reply.DataItem[0][1][index].AddList();
-						reply.DataItem[0][1][index][2] = replyList;
+						reply.DataItem[0][1][reply.DataItem[0][1].Count - 1].Add("STRID", streamDataItem[0].ToInt32(), SECsFormat.U1);
+						reply.DataItem[0][1][reply.DataItem[0][1].Count - 1].Add("STRACK", 4, SECsFormat.Binary);
+						reply.DataItem[0][1][reply.DataItem[0][1].Count - 1].AddList();
+						reply.DataItem[0][1][reply.DataItem[0][1].Count - 1][2] = replyList;
 					}
 				}
 				ActivityTrace(Severity.Info, "Received Spooling Reset");
@@ -3567,11 +3568,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 			string stream = "S" + message.Stream.ToString() + "F" +
 				message.Function.ToString();
 
-			if( message.Stream != 1 && SpoolingState == SpoolingState.Active )
-			{
-				QueueMessage(message);
-			}
-			else if(stream == "S6F11")
+			if(stream == "S6F11")
 			{
 				if(!CheckEventEnabled(ref message))
 					return;
@@ -3583,6 +3580,10 @@ namespace Torrozo.Semi.Application.SecsToHost
 				{
 					QueueMessage(message);
 				}
+			}
+			else if( message.Stream != 1 && SpoolingState == SpoolingState.Active )
+			{
+				QueueMessage(message);
 			}
 			else
 			{
@@ -3606,11 +3607,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 				string stream = "S" + message.Stream.ToString() + "F" +
 					message.Function.ToString();
 
-				if ( message.Stream != 1 && this.SpoolingState == SpoolingState.Active )
-				{
-					QueueMessage(message);
-				}
-				else if(stream == "S6F11")
+				if(stream == "S6F11")
 				{
 					if(!CheckEventEnabled(ref message))
 						return null;
@@ -3622,6 +3619,10 @@ namespace Torrozo.Semi.Application.SecsToHost
 					{
 						QueueMessage(message);
 					}
+				}
+				else if ( message.Stream != 1 && this.SpoolingState == SpoolingState.Active )
+				{
+					QueueMessage(message);
 				}
 				else
 				{
