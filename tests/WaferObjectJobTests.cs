@@ -63,6 +63,22 @@ namespace TelmeRio.Tests
         }
 
         [Fact]
+        public void WaferMapDownloadWithBinsNeitherU1NorAsciiIsRejectedOnce()
+        {
+            using (Gem gem = new Gem())
+            {
+                List<SECsSecondaryInEventArgs> replies = Replies(gem);
+                gem.Host.SetReply(Setup);
+                gem.Host.SetReply("S12F16 <L <A \"W1\"> <B 2> <I2 0 0> <U2 1 2 3 4 5 6>>");
+                gem.Controller.WaferMapDownloadRequest(gem.Controller.Services.WaferMapping.CreateS12WaferMap("W1", 0, 0));
+                Assert.NotNull(gem.Host.WaitFor(9, 7, 10000));
+                System.Threading.Thread.Sleep(500);
+                lock (replies)
+                    Assert.Equal(1, replies.Count(e => e.EventType == SecondaryEventType.MapDataType2Download));
+            }
+        }
+
+        [Fact]
         public void WaferMapDownloadStopsOnAnUnknownOrInconsistentSetupReply()
         {
             using (Gem gem = new Gem())

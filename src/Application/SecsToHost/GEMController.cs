@@ -2836,6 +2836,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 					ActivityTrace(Severity.Error, "BINLT format should be either U1 or Ascii");
 					FireSecondaryEvent(SecondaryEventType.MapDataType2Download, secsTransaction);
 					InvalidSecsStructure(12, 16, secondary.Header);
+					return;
 				}
 				keys.MapData = mapData;
 				secondary.DataItem.Value = keys;
