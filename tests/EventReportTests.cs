@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Text.RegularExpressions;
 using System.Xml;
+using Torrozo.Semi.Application.Exceptions;
 using Torrozo.Semi.Application.SecsToHost;
 using Torrozo.Semi.Common;
 using Torrozo.Semi.Stubs.Host;
@@ -101,6 +102,7 @@ namespace TelmeRio.Tests
                 Assert.Equal("S6F11 W " + body, Sent(gem, 6, 11));
                 Assert.Equal("S6F16 " + body, Ask(gem, "S6F15 W <U4 4200>"));
                 Assert.Equal("S6F20 <L <F4 1.5> <U1 5>>", Ask(gem, "S6F19 W <U4 200>"));
+                Assert.Throws<EventNotDefinedException>(() => gem.Controller.Services.DataCollection.EventReportData("NoSuchEvent"));
             }
         }
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Torrozo.Semi.Application.Exceptions;
 using Torrozo.Semi.Application.MessageServices;
 using Torrozo.Semi.Application.Objects.ObjectService;
 using Torrozo.Semi.Application.Objects.ProcessManagement;
@@ -118,6 +119,13 @@ namespace TelmeRio.Tests
                 Assert.Equal("S12F9 W <L <A \"W2\"> <B 0x02> <I2 0 0> <U1 1 7>>", Sent(gem, 12, 9));
                 Assert.Equal("S12F10 <B 0x00>", HostStandIn.ToSml(WaitReply(replies, SecondaryEventType.MapDataType2Ack).Outputs));
             }
+        }
+
+        [Fact]
+        public void WaferMapDataWithBinsNeitherU1NorAsciiIsRefusedNotSentEmpty()
+        {
+            using (Gem gem = new Gem(doc => ((System.Xml.XmlElement)doc.SelectSingleNode("//SecsItemFormats")).SetAttribute("nulbc_binlt_bcequ", "U2")))
+                Assert.Throws<WaferMappingException>(() => gem.Controller.Services.WaferMapping.MapDataSendType2(Map(gem)));
         }
 
         [Fact]

@@ -97,11 +97,13 @@ namespace Torrozo.Semi.Application.MessageServices
         }
 
         /// <summary>
-        /// An unknown name makes the impl return null, and setting Stream on it then throws.
+        /// An unknown name, for which the impl returns null, throws EventNotDefinedException.
         /// </summary>
         public SECsMessage EventReportData(string eventName)
         {
             var message = EventReportSendImpl(eventName);
+            if (message == null)
+                throw new EventNotDefinedException(eventName);
             message.Stream = 6;
             message.Function = 16;
             message.NeedReply = false;

@@ -290,21 +290,25 @@ namespace Torrozo.Semi.Application.MessageServices
                     }
                     catch(Exception)
                     {
-                        throw new WaferMappingException("Illegal map format. Unable to convert: '" + wafermap.MapData[i, j].ToString() + "' to " + format.ToString());
+                        throw new WaferMappingException("Illegal map format. Unable to convert: '" + wafermap.MapData[i, j] + "' to " + format.ToString());
                     }
                 }
             }
 
-            // Any format other than U1 falls through to an ASCII BINLT. The text is empty unless
-            // the format was Ascii.
+            // Only U1 and Ascii bin lists are built; any other format is refused rather than
+            // sent as an empty list.
             if (format == SECsFormat.U1)
             {
                 sm.DataItem[0].Add("BINLT", binValues, SECsFormat.U1);
                 sm.DataItem[0]["BINLT"].IsArray = true;
             }
-            else
+            else if (format == SECsFormat.Ascii)
             {
                 sm.DataItem[0].Add("BINLT", binText.ToString(), SECsFormat.Ascii);
+            }
+            else
+            {
+                throw new WaferMappingException("Only U1 or Ascii format is supported for BCEQU, NULBC and BINLT");
             }
             return sm;
         }
