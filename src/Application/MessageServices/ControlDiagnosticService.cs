@@ -296,7 +296,7 @@ namespace Torrozo.Semi.Application.MessageServices
         /// <returns>SECsMessage object</returns>
         public SECsMessage DateTimeData()
         {
-            SECsMessage secsMessage = MessageBase.CreateMessage(true, eStream.Stream2_EquipmentControlDiagnostic, eFunction.Function18_DateTimeData);
+            SECsMessage secsMessage = MessageBase.CreateMessage(false, eStream.Stream2_EquipmentControlDiagnostic, eFunction.Function18_DateTimeData);
             secsMessage.Name = "Date and Time set request";
 
             SECsDataItem item = secsMessage.DataItem;
@@ -304,31 +304,32 @@ namespace Torrozo.Semi.Application.MessageServices
 
             item["TIME"].Format = SECsFormat.Ascii;
             StringBuilder sb = new StringBuilder();
+            DateTime now = DateTime.Now;
 
             // The 16-digit form, for example 2024061512304500, ends in a fixed "00" for the
             // centiseconds. Otherwise a 12-digit two-digit-year form such as 240615123045 is used.
             if (base.EquipmentModel.Clock.timeFormat == TimeFormatType.yyyymmddhhmmsscc)
             {
-                // Each part reads DateTime.Now on its own, and the parts are then concatenated
+                // Every part comes from the one reading above, and the parts are concatenated
                 // with no separators.
-                sb.Append(DateTime.Now.ToString("yyyy"));
-                sb.Append(DateTime.Now.ToString("MM"));
-                sb.Append(DateTime.Now.ToString("dd"));
+                sb.Append(now.ToString("yyyy"));
+                sb.Append(now.ToString("MM"));
+                sb.Append(now.ToString("dd"));
                 // HH gives the 24-hour clock, so afternoon times are not confused with morning
                 // ones.
-                sb.Append(DateTime.Now.ToString("HH"));
-                sb.Append(DateTime.Now.ToString("mm"));
-                sb.Append(DateTime.Now.ToString("ss"));
+                sb.Append(now.ToString("HH"));
+                sb.Append(now.ToString("mm"));
+                sb.Append(now.ToString("ss"));
                 sb.Append("00");
             }
             else
             {
-                sb.Append(DateTime.Now.ToString("yy"));
-                sb.Append(DateTime.Now.ToString("MM"));
-                sb.Append(DateTime.Now.ToString("dd"));
-                sb.Append(DateTime.Now.ToString("HH"));
-                sb.Append(DateTime.Now.ToString("mm"));
-                sb.Append(DateTime.Now.ToString("ss"));
+                sb.Append(now.ToString("yy"));
+                sb.Append(now.ToString("MM"));
+                sb.Append(now.ToString("dd"));
+                sb.Append(now.ToString("HH"));
+                sb.Append(now.ToString("mm"));
+                sb.Append(now.ToString("ss"));
             }
 
             item["TIME"].Value = sb.ToString();
@@ -561,25 +562,26 @@ namespace Torrozo.Semi.Application.MessageServices
 
             item["TIME"].Format = SECsFormat.Ascii;
             StringBuilder sb = new StringBuilder();
+            DateTime now = DateTime.Now;
 
             if (base.EquipmentModel.Clock.timeFormat == TimeFormatType.yyyymmddhhmmsscc)
             {
-                sb.Append(DateTime.Now.ToString("yyyy"));
-                sb.Append(DateTime.Now.ToString("MM"));
-                sb.Append(DateTime.Now.ToString("dd"));
-                sb.Append(DateTime.Now.ToString("HH"));
-                sb.Append(DateTime.Now.ToString("mm"));
-                sb.Append(DateTime.Now.ToString("ss"));
+                sb.Append(now.ToString("yyyy"));
+                sb.Append(now.ToString("MM"));
+                sb.Append(now.ToString("dd"));
+                sb.Append(now.ToString("HH"));
+                sb.Append(now.ToString("mm"));
+                sb.Append(now.ToString("ss"));
                 sb.Append("00");
             }
             else
             {
-                sb.Append(DateTime.Now.ToString("yy"));
-                sb.Append(DateTime.Now.ToString("MM"));
-                sb.Append(DateTime.Now.ToString("dd"));
-                sb.Append(DateTime.Now.ToString("HH"));
-                sb.Append(DateTime.Now.ToString("mm"));
-                sb.Append(DateTime.Now.ToString("ss"));
+                sb.Append(now.ToString("yy"));
+                sb.Append(now.ToString("MM"));
+                sb.Append(now.ToString("dd"));
+                sb.Append(now.ToString("HH"));
+                sb.Append(now.ToString("mm"));
+                sb.Append(now.ToString("ss"));
             }
 
             item["TIME"].Value = sb.ToString();
@@ -655,8 +657,8 @@ namespace Torrozo.Semi.Application.MessageServices
             {
                 for (int i = 0; i < invalidParameters.Count; i++)
                 {
-                    // The parameter is looked up by logical name in the configured command.
-                    CommandParameter parameter = command.parameters[invalidParameters[i].logicalName];
+                    // The parameter is looked up by logical name in the configured command, if any.
+                    CommandParameter parameter = command?.parameters[invalidParameters[i].logicalName];
                     item["Ln"]["Ln"].AddList();
 
                     if (parameter != null)
@@ -704,7 +706,7 @@ namespace Torrozo.Semi.Application.MessageServices
             {
                 for (int i = 0; i < invalidParameters.Count; i++)
                 {
-                    CommandParameter parameter = command.parameters[invalidParameters[i].logicalName];
+                    CommandParameter parameter = command?.parameters[invalidParameters[i].logicalName];
                     item["Ln"]["Ln"].AddList();
 
                     if (parameter != null)

@@ -49,7 +49,7 @@ namespace Torrozo.Semi.Application.MessageServices
 
             msg[0].Add("PPID", ppid, (SECsFormat)EquipmentModel.SecsItemFormats.ppid);
             // The length takes its format from the equipment model, so it must fit that type.
-            msg[0].Add("PPID", length, (SECsFormat)EquipmentModel.SecsItemFormats.length);
+            msg[0].Add("LENGTH", length, (SECsFormat)EquipmentModel.SecsItemFormats.length);
             
 			return (sxfy_m);
 		}
@@ -61,7 +61,7 @@ namespace Torrozo.Semi.Application.MessageServices
 		/// <returns>S7F2 message</returns>
 		public SECsMessage ProcessProgramLoadGrant(long ppGrant)
 		{
-			SECsMessage sxfy_m = MessageBase.CreateMessage(true, 7, 2);
+			SECsMessage sxfy_m = MessageBase.CreateMessage(false, 7, 2);
 			sxfy_m.Name = "Process Program Load Grant";
 
 			SECsDataItem msg = sxfy_m.DataItem;
