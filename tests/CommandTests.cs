@@ -145,6 +145,7 @@ namespace TelmeRio.Tests
                 Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(folder, "RCP1")));
                 Assert.Equal("S7F6 <L <A \"RCP1\"> <B 0x01 0x02 0x03>>", Sml(gem.Host.Send("S7F5 W <A \"RCP1\">")));
 
+                Assert.Throws<DirectoryNotFoundException>(() => c.SaveProcessProgramToDisk(Path.Combine("missing", "RCP3"), new byte[] { 1 }));
                 c.SaveProcessProgramToDisk("RCP2", "step 1");
                 Assert.Equal("step 1", File.ReadAllText(Path.Combine(folder, "RCP2")));
                 SECsDataItem list = gem.Host.Send("S7F19 W").DataItem[0];

@@ -258,7 +258,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 			{
 				if ( spoolData == null )
 				{
-					spoolData = new Queue();
+					spoolData = Queue.Synchronized(new Queue());
 				}
 				return spoolData;
 			}
@@ -717,18 +717,20 @@ namespace Torrozo.Semi.Application.SecsToHost
 					{
 						ActivityTrace(Severity.Info, "Saving Binary process program: "+filename+" to: "+processProgramPath);
 						filename = Path.Combine(processProgramPath, filename);
-						FileStream fs = new FileStream(filename, FileMode.Create, FileAccess.Write);
-						BinaryWriter bw = new BinaryWriter(fs);
-						bw.Write(body);
-						bw.Close();
-						fs.Close();
+						using (FileStream fs = new FileStream(filename, FileMode.Create, FileAccess.Write))
+						{
+							BinaryWriter bw = new BinaryWriter(fs);
+							bw.Write(body);
+							bw.Close();
+							fs.Close();
+						}
 						ActivityTrace(Severity.Info, "Process program: "+filename+" has been saved to disks");
 					}
 				}
 				catch ( Exception ex)
 				{
 					SECsTracer.Error("Error in SaveProcessProgramToDisk: " + ex.Message);
-					return;
+					throw;
 				}
 				return;
 			}
@@ -740,9 +742,11 @@ namespace Torrozo.Semi.Application.SecsToHost
 			{
 				ActivityTrace(Severity.Info, "Saving Ascii process program: "+filename+" to: "+processProgramPath);
 				string fqFilename = Path.Combine(processProgramPath, filename);
-				StreamWriter sw = System.IO.File.CreateText(fqFilename);
-				sw.Write(body);
-				sw.Close();
+				using (StreamWriter sw = System.IO.File.CreateText(fqFilename))
+				{
+					sw.Write(body);
+					sw.Close();
+				}
 				ActivityTrace(Severity.Info, "Process program: "+filename+" has been saved to disks");
 			}
 			else

@@ -6,13 +6,18 @@ using System.Runtime.Serialization.Formatters.Binary;
 namespace Torrozo.Semi.Application.SecsToHost
 {
     /// <summary>
-    /// Keeps the spooled messages (a Queue of SECsMessage) in a file across restarts.
+    /// Keeps the spooled messages (a Queue of SECsMessage) in a file across restarts. The queue
+    /// is shared by the threads that spool and despool, so it is synchronized, and it is written
+    /// as a plain Queue taken under its lock.
     /// </summary>
     public class QueueSerializer
     {
         public void Serialize(Queue queue, string file)
         {
-            SpoolFile.Write(queue, file);
+            lock (queue.SyncRoot)
+            {
+                SpoolFile.Write(new Queue(queue.ToArray()), file);
+            }
         }
 
         /// <summary>
@@ -20,7 +25,7 @@ namespace Torrozo.Semi.Application.SecsToHost
         /// </summary>
         public Queue Deserialize(string file)
         {
-            return SpoolFile.Read(file) as Queue ?? new Queue();
+            return Queue.Synchronized(SpoolFile.Read(file) as Queue ?? new Queue());
         }
     }
 
