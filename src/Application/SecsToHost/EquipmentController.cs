@@ -2358,10 +2358,9 @@ namespace Torrozo.Semi.Application.SecsToHost
 
                             OSAttributeCollection coll = new OSAttributeCollection();
 
+                            secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()].AddList();
                             for (int j = 0; j < transaction.Secondary.DataItem[0][0][i][1].Count; j++)
                             {
-                                secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()].AddList();
-
                                 if (IsValidStructure(14, 2, transaction.Secondary.DataItem[0][0][i][1][j], 2, ref flag))
                                 {
                                     OSAttribute Oitem = new OSAttribute();
@@ -2479,9 +2478,9 @@ namespace Torrozo.Semi.Application.SecsToHost
 
                             OSAttributeCollection coll = new OSAttributeCollection();
 
+                            secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()].AddList();
                             for (int j = 0; j < transaction.Secondary.DataItem[0][0][i][1].Count; j++)
                             {
-                                secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()].AddList();
                                 if (IsValidStructure(14, 4, transaction.Secondary.DataItem[0][0][i][1][j], 2, ref flag))
                                 {
                                     OSAttribute Oitem = new OSAttribute();
@@ -2789,9 +2788,9 @@ namespace Torrozo.Semi.Application.SecsToHost
                         _item.Acknowledgement.ACKA = transaction.Secondary.DataItem[0][1][0].ToBoolean();
                     }
 
-                    // The error list is walked even when the ACKA check failed. The flag has
-                    // already been cleared by then, so the result is dropped anyway.
-                    for (int j = 0; j < transaction.Secondary.DataItem[0][1][1].Count; j++)
+                    // The error list is walked only while the checks hold; once the flag is
+                    // cleared the result is dropped anyway.
+                    for (int j = 0; _flag && j < transaction.Secondary.DataItem[0][1][1].Count; j++)
                     {
                         SECsDataItem _ei = transaction.Secondary.DataItem[0][1][1][j];
 
@@ -2845,7 +2844,7 @@ namespace Torrozo.Semi.Application.SecsToHost
                         _item.Acknowledgement.ACKA = transaction.Secondary.DataItem[0][1][0].ToBoolean();
                     }
 
-                    for (int j = 0; j < transaction.Secondary.DataItem[0][1][1].Count; j++)
+                    for (int j = 0; _flag && j < transaction.Secondary.DataItem[0][1][1].Count; j++)
                     {
                         SECsDataItem _ei = transaction.Secondary.DataItem[0][1][1][j];
 
@@ -3017,7 +3016,7 @@ namespace Torrozo.Semi.Application.SecsToHost
                         _item.Acknowledgement.ACKA = transaction.Secondary.DataItem[0][1][0].ToBoolean();
                     }
 
-                    for (int j = 0; j < transaction.Secondary.DataItem[0][1][1].Count; j++)
+                    for (int j = 0; _flag && j < transaction.Secondary.DataItem[0][1][1].Count; j++)
                     {
                         SECsDataItem _ei = transaction.Secondary.DataItem[0][1][1][j];
 

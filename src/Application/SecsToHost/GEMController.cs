@@ -821,6 +821,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 			}
 			else
 			{
+				lock (this)
 				if (alarmsSetCollection.ContainsKey(alarmInfo.id.ToString()))
 				{
 					alarmsSetCollection.Remove(alarmInfo.id.ToString());
