@@ -144,6 +144,18 @@ namespace TelmeRio.Tests
             Assert.Equal(1, model.DataCollections.RPTIDs.Count);
         }
 
+        [Fact]
+        public void StatusVariableCanBeRemovedAndDefinedAgain()
+        {
+            Equipment model = Load(File.ReadAllText(ShippedFile));
+            SVID pressure = model.StatusVariables["ChamberPressure"];
+
+            model.StatusVariables.Remove(model.StatusVariables.SVIDCollection.IndexOf(pressure));
+            Assert.Null(model.StatusVariables["ChamberPressure"]);
+            model.StatusVariables.Add(new SVID { id = pressure.id, logicalName = "ChamberPressure" });
+            Assert.NotSame(pressure, model.StatusVariables["ChamberPressure"]);
+        }
+
         private static RPTID FindReport(RPTIDCollection reports, long id)
         {
             foreach (RPTID report in reports)

@@ -6,8 +6,8 @@ namespace Torrozo.Semi.Common.ToolModel
 {
     /// <summary>
     /// Base of the tool-model collections looked up by id and by logical name (ECID, CEID, RPTID,
-    /// ALID). Unlike SVIDCollection, the index follows Clear and Remove, so an id that the host
-    /// deleted (S2F33) can be defined again. A duplicate id throws, so a model file holding one
+    /// ALID). The index follows Clear and Remove, so an id that the host deleted (S2F33) can be
+    /// defined again. A duplicate id throws, so a model file holding one
     /// fails to load.
     /// </summary>
     [Serializable]

@@ -168,6 +168,9 @@ namespace Torrozo.Semi.Common.ToolModel {
 
 		public void Remove(SVID obj) {
 			base.Remove(obj);
+			hashId.Remove(obj.id);
+			if (obj.logicalName != null && hashId[obj.logicalName] == obj)
+				hashId.Remove(obj.logicalName);
 		}
 
 		public new SVID this[int index] {
@@ -238,6 +241,9 @@ namespace Torrozo.Semi.Common.ToolModel {
 
 		public void Remove(VariableType obj) {
 			base.Remove(obj);
+			hashId.Remove(obj.id);
+			if (obj.logicalName != null && hashId[obj.logicalName] == obj)
+				hashId.Remove(obj.logicalName);
 		}
 
 		public new VariableType this[int index] {
