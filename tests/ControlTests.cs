@@ -129,6 +129,8 @@ namespace TelmeRio.Tests
                 GEMController c = gem.Controller;
                 Assert.Equal("S1F4 <L <U1 5> <L <U4 1>> <U4>>", Ask(gem, "S1F3 W <L <U4 1002> <U4 1013> <U4 9999>>"));
                 Assert.Equal(15, gem.Host.Send("S1F3 W <L>").DataItem[0].Count);
+                // A list of more than 255 items takes two length bytes, both ways.
+                Assert.Equal(300, gem.Host.Send("S1F3 W <L" + string.Concat(System.Linq.Enumerable.Repeat(" <U4 1002>", 300)) + ">").DataItem[0].Count);
                 Assert.Equal("S1F12 <L <L <U4 1100> <A \"ChamberPressure\"> <A \"Torr\">>>", Ask(gem, "S1F11 W <L <U4 1100>>"));
                 c.ActivateEventReport("PressureChanged", true);
                 c.SetAttribute("ChamberPressure", AttributeType.SV, "2.5");

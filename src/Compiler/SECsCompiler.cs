@@ -126,6 +126,8 @@ namespace Torrozo.Semi.Compiler
       /// <param name="baseLogPath">Set the path to save the local log </param>
       public SECsCompiler(SECsPortType portType, SECsConnectionMode mode, object connectionProperties, string logfileName, bool activateSecsLog, bool activateSmlLog, string baseLogPath)
       {
+         this.portType = portType;
+         this.mode = mode;
          logSecsFileName = "SECS-" + logfileName;
          if (activateSecsLog)
          {
@@ -168,7 +170,7 @@ namespace Torrozo.Semi.Compiler
          transactions = new Hashtable();
          sync = new Hashtable();
 
-         transactionQueue = new Queue();
+         transactionQueue = Queue.Synchronized(new Queue());
 
          // The queue timer starts here, so queued transactions are sent as soon as a connection
          // exists.
@@ -255,8 +257,9 @@ namespace Torrozo.Semi.Compiler
 
 
       /// <summary>
-      /// Process next transaction from the wait queue
+      /// Process next transaction from the wait queue, one pass at a time
       /// </summary>
+      [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
       void timerQueue_Elapsed(object sender, ElapsedEventArgs e)
       {
          if (transactionQueue.Count > 0)
@@ -1789,13 +1792,14 @@ namespace Torrozo.Semi.Compiler
 
             if (item[i].Format == SECsFormat.List)
             {
-               // A list is written as format byte 0x01, meaning list with one length byte,
-               // followed by the child count. Only the low byte of the count is kept, so lists are
-               // limited to 255 elements.
-               byte[] list = { 1 };
+               // A list is written as format byte 0x01, 0x02 or 0x03, meaning list with one, two
+               // or three length bytes, followed by the child count in that many bytes, high first.
+               int countBytes = item[i].Count > 65535 ? 3 : item[i].Count > 255 ? 2 : 1;
+               byte[] list = { (byte)countBytes };
                itemHeaderFormat1 = list;
 
-               byte[] l = { (byte)item[i].Count };
+               byte[] l = new byte[countBytes];
+               Array.Copy(reverse(BitConverter.GetBytes(item[i].Count)), 4 - countBytes, l, 0, countBytes);
                itemHeaderLength = l;
 
                outputList.Add(itemHeaderFormat1);
@@ -1951,10 +1955,12 @@ namespace Torrozo.Semi.Compiler
 
             if (item[i].Format == SECsFormat.List)
             {
-               byte[] list = { 1 };
+               int countBytes = item[i].Count > 65535 ? 3 : item[i].Count > 255 ? 2 : 1;
+               byte[] list = { (byte)countBytes };
                itemHeaderFormat1 = list;
 
-               byte[] l = { (byte)item[i].Count };
+               byte[] l = new byte[countBytes];
+               Array.Copy(reverse(BitConverter.GetBytes(item[i].Count)), 4 - countBytes, l, 0, countBytes);
                itemHeaderLength = l;
 
                outputList.Add(itemHeaderFormat1);
@@ -2100,18 +2106,19 @@ namespace Torrozo.Semi.Compiler
 
             if (format == SECsFormat.List)
             {
-               CheckRemaining(messageBytes, bodyCursor, 1);
-               // A list header's length is always read as a single byte, which is the element
-               // count and not a byte count. The byteCount decoded from the format byte is ignored
-               // for lists.
-               len = messageBytes[bodyCursor];
+               CheckRemaining(messageBytes, bodyCursor, byteCount);
+               // A list header's length is the element count, not a byte count, read from the
+               // byteCount big-endian bytes that the format byte gives.
+               len = 0;
+               for (int b = 0; b < byteCount; b++)
+                  len = (len << 8) | messageBytes[bodyCursor + b];
 
                smlLogger.WriteLine("<L[" + len.ToString() + "]");
                SECsTracer.WriteLine("<L[" + len.ToString() + "]");
                smlLogger.Indent();
                System.Diagnostics.Trace.Indent();
 
-               bodyCursor++;
+               bodyCursor += byteCount;
 
                SECsDataItem item = message.DataItem;
                item.Add();
@@ -2281,10 +2288,12 @@ namespace Torrozo.Semi.Compiler
             if (format == SECsFormat.List)
             {
                bodyCursor = bodyCursor + 1;
-               CheckRemaining(messageBytes, bodyCursor, 1);
-               len = messageBytes[bodyCursor];
+               CheckRemaining(messageBytes, bodyCursor, byteCount);
+               len = 0;
+               for (int b = 0; b < byteCount; b++)
+                  len = (len << 8) | messageBytes[bodyCursor + b];
 
-               bodyCursor = bodyCursor + 1;
+               bodyCursor = bodyCursor + byteCount;
 
                smlLogger.WriteLine("<L[" + len.ToString() + "]");
                SECsTracer.WriteLine("<L[" + len.ToString() + "]");
