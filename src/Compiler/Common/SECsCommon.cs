@@ -202,7 +202,7 @@ namespace Torrozo.Semi.Compiler.Common
 
         public T3Manager(ITransaction pTransaction, int timeoutInterval)
         {
-            timers = new Hashtable();
+            timers = Hashtable.Synchronized(new Hashtable());
             this.timeoutInterval = timeoutInterval;
             transaction = pTransaction;
         }
