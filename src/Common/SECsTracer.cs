@@ -13,7 +13,7 @@ namespace Torrozo.Semi.Common
         private static string strFormatData = "dd/MM/yyyy HH:mm:ss.fff";
         private static long maxFileLength = 1000000 * 10;
 
-        private static TextWriterTraceListener writer0;
+        private static TextWriterTraceListener listener;
   
         private static string postFix;
         private static string equipmentName;
@@ -60,17 +60,17 @@ namespace Torrozo.Semi.Common
             }
 
 
-            writer0 = new TextWriterTraceListener(outputFile);
-            writer0.Name = "SecsToHostLogger";
-            Trace.Listeners.Add(writer0);
+            listener = new TextWriterTraceListener(outputFile);
+            listener.Name = "SecsToHostLogger";
+            Trace.Listeners.Add(listener);
         }
 
         public static void Dispose()
         {
-            Trace.Listeners.Remove(writer0);
+            Trace.Listeners.Remove(listener);
 
-            writer0.Close();
-            writer0.Dispose();
+            listener.Close();
+            listener.Dispose();
         }
 
         private static string GetStrTimeNow()
@@ -103,9 +103,9 @@ namespace Torrozo.Semi.Common
                 {
                     postFix = newPostFix;
 
-                    if (writer0 != null)
+                    if (listener != null)
                     {
-                        writer0.Close();
+                        listener.Close();
                     }
 
                     SECsStreamWithBackup outputFile = new SECsStreamWithBackup(newFileName, maxFileLength, 1000, FileMode.Append);
@@ -113,23 +113,23 @@ namespace Torrozo.Semi.Common
 
                     Trace.Listeners.Remove("SecsToHostLogger");
 
-                    writer0 = new TextWriterTraceListener(outputFile);
-                    writer0.Name = "SecsToHostLogger";
-                    Trace.Listeners.Add(writer0);
+                    listener = new TextWriterTraceListener(outputFile);
+                    listener.Name = "SecsToHostLogger";
+                    Trace.Listeners.Add(listener);
 
                     Trace.AutoFlush = true;
                 }
 
-                if (writer0 == null)
+                if (listener == null)
                 {
                     SECsStreamWithBackup outputFile = new SECsStreamWithBackup(newFileName, maxFileLength, 1000, FileMode.Append);
                     outputFile.CanSplitData = false;
 
                     Trace.Listeners.Remove("SecsToHostLogger");
 
-                    writer0 = new TextWriterTraceListener(outputFile);
-                    writer0.Name = "SecsToHostLogger";
-                    Trace.Listeners.Add(writer0);
+                    listener = new TextWriterTraceListener(outputFile);
+                    listener.Name = "SecsToHostLogger";
+                    Trace.Listeners.Add(listener);
 
                     Trace.AutoFlush = true;
                 }
