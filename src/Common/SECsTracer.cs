@@ -93,13 +93,13 @@ namespace Torrozo.Semi.Common
         {
             string newPostFix = DateTime.Now.ToString("ddMMyyyy");
 
-            bool admini = newPostFix != postFix;
+            bool dayChanged = newPostFix != postFix;
 
             if (Trace.Listeners.Count > 1)
             {
                 string newFileName = logPath + "\\" + logfilePrefix + "-" + equipmentName + "-" + newPostFix + ".log";
 
-                if (admini)
+                if (dayChanged)
                 {
                     postFix = newPostFix;
 
