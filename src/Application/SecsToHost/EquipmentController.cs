@@ -2594,8 +2594,7 @@ namespace Torrozo.Semi.Application.SecsToHost
                             }
                             else
                             {
-                                object cval = (object)s_var[i][1];
-                                cvar.Attributes.Add(s_var[i][0].Value.ToString(), cval, SECsFormat.List);
+                                cvar.Attributes.Add(s_var[i][0].Value.ToString(), s_var[i][1], SECsFormat.List);
                             }
                         }
                     }
@@ -2662,8 +2661,7 @@ namespace Torrozo.Semi.Application.SecsToHost
                             }
                             else
                             {
-                                object cval = (object)s_var[i][1];
-                                cvar.Attributes.Add(s_var[i][0].Value.ToString(), cval, SECsFormat.List);
+                                cvar.Attributes.Add(s_var[i][0].Value.ToString(), s_var[i][1], SECsFormat.List);
                             }
                         }
                     }
@@ -2741,8 +2739,7 @@ namespace Torrozo.Semi.Application.SecsToHost
                             }
                             else
                             {
-                                object cval = (object)s_var[i][1];
-                                cvar.Parameters.Add(s_var[i][0].Value.ToString(), cval, SECsFormat.List);
+                                cvar.Parameters.Add(s_var[i][0].Value.ToString(), s_var[i][1], SECsFormat.List);
                             }
                         }
                     }

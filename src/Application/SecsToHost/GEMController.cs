@@ -311,7 +311,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 			{
 				strTime = "1";
 			}
-			establishCommunicationsTimer.Interval = (double)(Convert.ToInt64(strTime) *1000);
+			establishCommunicationsTimer.Interval = Convert.ToInt64(strTime) *1000;
 			establishCommunicationsTimer.Enabled = true;
 		}
 		private void ClearCommDelayTimer()
@@ -350,7 +350,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 				clockTimer.Elapsed += clockTimer_Elapsed;
 			}
 
-			clockTimer.Interval = (double)2;
+			clockTimer.Interval = 2;
 
 			clockTimer.Enabled = true;
 		}
@@ -1671,7 +1671,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 				if (strdsper.Length != 6)
 				{
 					SECsMessage messageReq = Services.ControlDiagnostic.TraceInitializeAcknowledge(3);
-					SendReply(messageReq, (int)secsTransaction.Id);	//TIAACK
+					SendReply(messageReq, secsTransaction.Id);	//TIAACK
 					return;
 				}
 				//parse DSPER
@@ -1702,13 +1702,13 @@ namespace Torrozo.Semi.Application.SecsToHost
 						{
 							ActivityTrace(Severity.Error, "Invalid SVID: "+variableIds[i].ToString());
 							SECsMessage messageReq = Services.ControlDiagnostic.TraceInitializeAcknowledge(4);
-							SendReply(messageReq, (int)secsTransaction.Id);
+							SendReply(messageReq, secsTransaction.Id);
 							return;
 						}
 					}
 				}
 				SECsMessage message = Services.ControlDiagnostic.TraceInitializeAcknowledge(0);
-				SendReply(message, (int)secsTransaction.Id);	//Send S2F24 message
+				SendReply(message, secsTransaction.Id);	//Send S2F24 message
 				this.traceManager.Register(traceId, dsper, totalSamples, reportGroupSize, variables);
 			}
 			catch (Exception ex)
@@ -1716,7 +1716,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 				this.ActivityTrace(Severity.Error, "Trace Initialization failed. TRID: "+traceId.ToString());
 				this.ActivityTrace(Severity.Error, ex.Message);
 				SECsMessage messageReq = Services.ControlDiagnostic.TraceInitializeAcknowledge(4);
-				SendReply(messageReq, (int)secsTransaction.Id);
+				SendReply(messageReq, secsTransaction.Id);
 			}
 		}
 		#endregion
@@ -1813,7 +1813,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 			ActivityTrace(Severity.Info, "Received Establish Communication Request from Host");
 			FirePrimaryEvent(PrimaryEventType.EstablishCommunicationRequest, secsTransaction.Primary,secsTransaction.Id);
             SECsMessage message = Services.EquipmentStatus.EstablishCommunicationReply(0, commEqptModel, commSoftwareRev);
-			SendReply(message, (int)secsTransaction.Id);
+			SendReply(message, secsTransaction.Id);
 			ActivityTrace(Severity.Info, "Establish Communication Acknowledge 0");
 			SetCommunicationState(CommunicationState.EnabledCommunicating);
 		}
@@ -1824,7 +1824,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 			// Fire Event for this message
 			FirePrimaryEvent(PrimaryEventType.OfflineRequest, secsTransaction.Primary,secsTransaction.Id);
             SECsMessage message = Services.EquipmentStatus.OfflineAcknowledgement(0);
-			SendReply(message, (int)secsTransaction.Id);
+			SendReply(message, secsTransaction.Id);
 			SetControlState(ControlState.HostOffline);
 		}
 		private void ProcessOnLineRequest(SECsTransaction secsTransaction)
@@ -2192,7 +2192,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 				}
 				else
 				{
-                    SECsMessage message2 = Services.ControlDiagnostic.HostCommandAcknowledge("", 1, (CommandParameterCollection)null);
+                    SECsMessage message2 = Services.ControlDiagnostic.HostCommandAcknowledge("", 1, null);
 					SendReply(message2, secsTransaction.Id);
 				}
 			}
