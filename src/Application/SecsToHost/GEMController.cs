@@ -70,8 +70,8 @@ namespace Torrozo.Semi.Application.SecsToHost
 		private ArrayListSerializer listSerializer = new ArrayListSerializer();
 		private QueueSerializer queueSerializer = new QueueSerializer();
 
-		private S12WaferMap s12WaferMap = null;
-		private S12WaferMap s12WaferMap2 = null;
+		private S12WaferMap downloadWaferMap = null;
+		private S12WaferMap uploadWaferMap = null;
 
 		#endregion
 
@@ -1042,9 +1042,9 @@ namespace Torrozo.Semi.Application.SecsToHost
         ///////////////////////////////////////////////////////////////////////////
 		public bool WaferMapDownloadRequest(S12WaferMap wafermap)
 		{
-			s12WaferMap = wafermap;
-			SECsFormat bINLTFormat = (SECsFormat)this.EquipmentModel.SecsItemFormats.nulbc_binlt_bcequ;
-			if ((bINLTFormat != SECsFormat.U1) && (bINLTFormat != SECsFormat.Ascii))
+			downloadWaferMap = wafermap;
+			SECsFormat binCodeFormat = (SECsFormat)this.EquipmentModel.SecsItemFormats.nulbc_binlt_bcequ;
+			if ((binCodeFormat != SECsFormat.U1) && (binCodeFormat != SECsFormat.Ascii))
 			{
 				throw new WaferMappingException("Only U1 or Ascii format is supported for BCEQU, NULBC and BINLT");
 			}
@@ -1063,13 +1063,13 @@ namespace Torrozo.Semi.Application.SecsToHost
 		{
 			try
 			{
-				s12WaferMap2 = wafermap;
-				SECsFormat bINLTFormat = (SECsFormat)this.EquipmentModel.SecsItemFormats.nulbc_binlt_bcequ;
-				if ((bINLTFormat != SECsFormat.U1) && (bINLTFormat != SECsFormat.Ascii))
+				uploadWaferMap = wafermap;
+				SECsFormat binCodeFormat = (SECsFormat)this.EquipmentModel.SecsItemFormats.nulbc_binlt_bcequ;
+				if ((binCodeFormat != SECsFormat.U1) && (binCodeFormat != SECsFormat.Ascii))
 				{
 					throw new WaferMappingException("Only U1 or Ascii format is supported for BCEQU, NULBC and BINLT");
 				}
-				SECsMessage message = Services.WaferMapping.MapSetupDataSend(s12WaferMap2);
+				SECsMessage message = Services.WaferMapping.MapSetupDataSend(uploadWaferMap);
 				ActivityTrace(Severity.Info, "Sending S12F1 Map Set-up data send");
 				this.Send(message);
 			}
@@ -1085,8 +1085,8 @@ namespace Torrozo.Semi.Application.SecsToHost
         ///////////////////////////////////////////////////////////////////////////
 		private void MapSetupDataAck(SECsManagerEventArgs secsManagerEventArgs)
 		{
-			S12WaferMap wafermap = s12WaferMap;
-			SECsFormat bINLTFormat = (SECsFormat)this.EquipmentModel.SecsItemFormats.nulbc_binlt_bcequ;
+			S12WaferMap wafermap = downloadWaferMap;
+			SECsFormat binCodeFormat = (SECsFormat)this.EquipmentModel.SecsItemFormats.nulbc_binlt_bcequ;
 			SECsMessage secondary = secsManagerEventArgs.Transaction.Secondary;
 			if (secondary == null)
 			{
@@ -1184,7 +1184,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 					return;
 				}
 				//validate BCEQU
-				if (secondary.DataItem[0][12].Format != bINLTFormat)
+				if (secondary.DataItem[0][12].Format != binCodeFormat)
 				{
 					InvalidSecsStructure(12, 4, secondary.Header);
 					ActivityTrace(Severity.Error, "BCEQU format sent by Host is not consistent with the one configured in Tool Model");
@@ -1192,7 +1192,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 					return;
 				}
 				//validate NULBC
-				if (secondary.DataItem[0][13].Format != bINLTFormat)
+				if (secondary.DataItem[0][13].Format != binCodeFormat)
 				{
 					InvalidSecsStructure(12, 4, secondary.Header);
 					ActivityTrace(Severity.Error, "NULBC format sent by Host is not consistent with the one configured in Tool Model");
@@ -1323,7 +1323,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 				throw new WaferMappingException(errorText);
 			}
 			ActivityTrace(Severity.Info, "Received S12F2 Map Set-up data acknowledge: " + result.ToString());
-			SECsMessage message = Services.WaferMapping.MapTransmitInquire(s12WaferMap2);
+			SECsMessage message = Services.WaferMapping.MapTransmitInquire(uploadWaferMap);
 			ActivityTrace(Severity.Info, "Sending S12F5 Map Transmit Inquire");
 			this.Send(message);
 		}
@@ -1373,7 +1373,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 				throw new WaferMappingException(reason);
 			}
 			ActivityTrace(Severity.Info, "Received S12F6 Map Transmit Grant: " + result.ToString());
-			SECsMessage message = Services.WaferMapping.MapDataSendType2(s12WaferMap2);
+			SECsMessage message = Services.WaferMapping.MapDataSendType2(uploadWaferMap);
 			ActivityTrace(Severity.Info, "Sending S12F9 Map Data Type 2");
 			this.Send(message);
 		}
@@ -2790,14 +2790,14 @@ namespace Torrozo.Semi.Application.SecsToHost
 
 		private void MapDataType2Download(SECsTransaction secsTransaction)
 		{
-			S12WaferMap keys = (S12WaferMap)secsTransaction.Primary.DataItem.Value;
+			S12WaferMap waferMap = (S12WaferMap)secsTransaction.Primary.DataItem.Value;
 			SECsMessage secondary = secsTransaction.Secondary;
 			if (secondary.DataItem[0].Count == 0)
 			{
-				ActivityTrace(Severity.Error, "MID: "+keys.MID+" could not be found by Host");
+				ActivityTrace(Severity.Error, "MID: "+waferMap.MID+" could not be found by Host");
 				FireSecondaryEvent(SecondaryEventType.MapDataType2Download, secsTransaction);
 			}
-			else if (keys.MID != secondary.DataItem[0][0].ToString())
+			else if (waferMap.MID != secondary.DataItem[0][0].ToString())
 			{
 				ActivityTrace(Severity.Error, "Inconsistent MID replied by Host");
 				FireSecondaryEvent(SecondaryEventType.MapDataType2Download, secsTransaction);
@@ -2813,27 +2813,27 @@ namespace Torrozo.Semi.Application.SecsToHost
 				if (secondary.DataItem[0][3].Format == SECsFormat.Ascii)
 				{
 					string mapDataString = secondary.DataItem[0][3].ToString();
-					if(!((keys.ROWCT*keys.COLCT)==mapDataString.Length))
+					if(!((waferMap.ROWCT*waferMap.COLCT)==mapDataString.Length))
 					{
 						InvalidSecsStructure(12, 16, secondary.Header);
 						ActivityTrace(Severity.Error, "Invalid length of BINLT received!");
 						FireSecondaryEvent(SecondaryEventType.MapDataType2Download, secsTransaction);
 						return;
 					}
-					mapData = CreateStringMap(keys.ROWCT, keys.COLCT, 
+					mapData = CreateStringMap(waferMap.ROWCT, waferMap.COLCT, 
 						secondary.DataItem[0][3].ToString());
 				}
 				else if (secondary.DataItem[0][3].Format == SECsFormat.U1)
 				{
 					uint[] mapDataInt = secondary.DataItem[0][3].ToArrayUInt();
-					if(!((keys.ROWCT*keys.COLCT)==mapDataInt.Length))
+					if(!((waferMap.ROWCT*waferMap.COLCT)==mapDataInt.Length))
 					{
 						InvalidSecsStructure(12, 16, secondary.Header);
 						ActivityTrace(Severity.Error, "Invalid length of BINLT received!");
 						FireSecondaryEvent(SecondaryEventType.MapDataType2Download, secsTransaction);
 						return;
 					}
-					mapData = CreateStringMap(keys.ROWCT, keys.COLCT,
+					mapData = CreateStringMap(waferMap.ROWCT, waferMap.COLCT,
 						secondary.DataItem[0][3].ToArrayUInt());
 				}
 				else
@@ -2843,8 +2843,8 @@ namespace Torrozo.Semi.Application.SecsToHost
 					InvalidSecsStructure(12, 16, secondary.Header);
 					return;
 				}
-				keys.MapData = mapData;
-				secondary.DataItem.Value = keys;
+				waferMap.MapData = mapData;
+				secondary.DataItem.Value = waferMap;
 				FireSecondaryEvent(SecondaryEventType.MapDataType2Download, secsTransaction);
 			}
 		}
