@@ -2112,23 +2112,23 @@ namespace Torrozo.Semi.Application.SecsToHost
 				SECsMessage message = secsTransaction.Primary;
 				message.DataItem[0].Name = "Ln";
 				message.DataItem[0][0].Name = "RCMD";
-				S2F41Command logicalName = Services.ControlDiagnostic.GetHcmdById(message.DataItem[0][0].ToString());
-				CommandParameterCollection params2 = new CommandParameterCollection();
+				S2F41Command command = Services.ControlDiagnostic.GetHcmdById(message.DataItem[0][0].ToString());
+				CommandParameterCollection rejectedParameters = new CommandParameterCollection();
 				SECsRemoteCommandEventArgs args = new SECsRemoteCommandEventArgs(secsTransaction.Id,secsTransaction.NeedReply);
-				if (logicalName != null)
+				if (command != null)
 				// update logical names to agree with tool model
 				{
-					message.DataItem[0][0].Value = logicalName.logicalName;
-					args.CommandName = logicalName.name;
-					args.CommandLogicalName = logicalName.logicalName;
+					message.DataItem[0][0].Value = command.logicalName;
+					args.CommandName = command.name;
+					args.CommandLogicalName = command.logicalName;
 					args.CommandType = RemoteCommandType.S2F41HostCommand;
 					for (int count = 0; count < message.DataItem[0][1].Count; count++)
 					{
 						SECsDataItem item = message.DataItem[0][1][count];
 						CommandParameter valid;
-						if(count < logicalName.parameters.Count)
+						if(count < command.parameters.Count)
 						{
-							valid = logicalName.parameters[count];
+							valid = command.parameters[count];
 						}
 						else
 						{
@@ -2166,7 +2166,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 								invalid.name = cpName;
 								invalid.logicalName = valid.logicalName;
 								invalid.ack = 3;
-								params2.Add(invalid);
+								rejectedParameters.Add(invalid);
 							}
 						}
 						else
@@ -2175,13 +2175,13 @@ namespace Torrozo.Semi.Application.SecsToHost
 							unknown.name = cpName;
 							unknown.logicalName = cpName;
 							unknown.ack = 1;
-							params2.Add(unknown);
+							rejectedParameters.Add(unknown);
 						}
 					}
-					if(params2.Count > 0)
+					if(rejectedParameters.Count > 0)
 					{
-                        SECsMessage message2 = Services.ControlDiagnostic.HostCommandAcknowledge(logicalName.logicalName, 3, params2);
-						SendReply(message2, secsTransaction.Id);
+                        SECsMessage acknowledge = Services.ControlDiagnostic.HostCommandAcknowledge(command.logicalName, 3, rejectedParameters);
+						SendReply(acknowledge, secsTransaction.Id);
 					}
 					else
 					{
@@ -2192,8 +2192,8 @@ namespace Torrozo.Semi.Application.SecsToHost
 				}
 				else
 				{
-                    SECsMessage message2 = Services.ControlDiagnostic.HostCommandAcknowledge("", 1, null);
-					SendReply(message2, secsTransaction.Id);
+                    SECsMessage acknowledge = Services.ControlDiagnostic.HostCommandAcknowledge("", 1, null);
+					SendReply(acknowledge, secsTransaction.Id);
 				}
 			}
 			catch (Exception ex)
@@ -2234,15 +2234,15 @@ namespace Torrozo.Semi.Application.SecsToHost
 					SECsDataItem replyList = new SECsDataItem(SECsFormat.List);
 					if (functionList.Count > 0)
 					{
-						for (int index1 = 0; index1 < functionList.Count; index1++)
+						for (int functionIndex = 0; functionIndex < functionList.Count; functionIndex++)
 						{
-							if (functionList[index1].ToInt32() %2 == 0)
+							if (functionList[functionIndex].ToInt32() %2 == 0)
 							{
-								replyList.Add("FCNID", functionList[index1].ToInt32(), SECsFormat.U1);
+								replyList.Add("FCNID", functionList[functionIndex].ToInt32(), SECsFormat.U1);
 							}
 							else
 							{
-								string function = "F" + functionList[index1].ToString();
+								string function = "F" + functionList[functionIndex].ToString();
 								SpoolStreamFunction.Add(stream + function);
 							}
 						}
@@ -2267,11 +2267,11 @@ namespace Torrozo.Semi.Application.SecsToHost
 			catch (Exception ex)
 			{
 				ActivityTrace(Severity.Error, "Unhandled exception in S2F43. Details: "+ex.Message);
-				SECsMessage reply2 = CreateMessage(false, 2, 44);
-				reply2.DataItem.AddList();
-				reply2.DataItem[0].Add("RSACK", 4, SECsFormat.Binary);
-				reply2.DataItem[0].AddList();
-				SendReply(reply2, secsTransaction.Id);
+				SECsMessage errorReply = CreateMessage(false, 2, 44);
+				errorReply.DataItem.AddList();
+				errorReply.DataItem[0].Add("RSACK", 4, SECsFormat.Binary);
+				errorReply.DataItem[0].AddList();
+				SendReply(errorReply, secsTransaction.Id);
 			}
 		}
         ///////////////////////////////////////////////////////////////////////////
@@ -2294,14 +2294,14 @@ namespace Torrozo.Semi.Application.SecsToHost
 					return;
 				}
 				SECsMessage message = secsTransaction.Primary;
-				S2F49Command logicalName = Services.ControlDiagnostic.GetEnRcmdById(message.DataItem[0][2].ToString());
-				CommandParameterCollection params2 = new CommandParameterCollection();
+				S2F49Command command = Services.ControlDiagnostic.GetEnRcmdById(message.DataItem[0][2].ToString());
+				CommandParameterCollection rejectedParameters = new CommandParameterCollection();
 				SECsRemoteCommandEventArgs args = new SECsRemoteCommandEventArgs(secsTransaction.Id,secsTransaction.NeedReply);
 				args.CommandType = RemoteCommandType.S2F49EnhancedRemoteCommand;
-				if (logicalName != null)
+				if (command != null)
 				{
-					args.CommandName = logicalName.name;
-					args.CommandLogicalName = logicalName.logicalName;
+					args.CommandName = command.name;
+					args.CommandLogicalName = command.logicalName;
 					args.CommandType = RemoteCommandType.S2F49EnhancedRemoteCommand;
 					args.DataId = message.DataItem[0][0].ToString();
 					args.ObjSpec = message.DataItem[0][1].ToString();
@@ -2309,9 +2309,9 @@ namespace Torrozo.Semi.Application.SecsToHost
 					{
 						SECsDataItem item = message.DataItem[0][3][count];
 						CommandParameter valid;
-						if(count < logicalName.parameters.Count)
+						if(count < command.parameters.Count)
 						{
-							valid = logicalName.parameters[count];
+							valid = command.parameters[count];
 						}
 						else
 						{
@@ -2369,7 +2369,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 								invalid.name = item[0].ToString();
 								invalid.logicalName = valid.logicalName;
 								invalid.ack = 3;
-								params2.Add(invalid);
+								rejectedParameters.Add(invalid);
 							}
 						}
 						else //Case 3: The compared parameter is not the same
@@ -2378,13 +2378,13 @@ namespace Torrozo.Semi.Application.SecsToHost
 							unknown.name = item[0].ToString();
 							unknown.logicalName = item[0].ToString();
 							unknown.ack = 1;
-							params2.Add(unknown);
+							rejectedParameters.Add(unknown);
 						}
 					}
-					if(params2.Count > 0)
+					if(rejectedParameters.Count > 0)
 					{
-                        SECsMessage message2 = Services.ControlDiagnostic.EnhancedRemoteCommandAcknowledge(logicalName.logicalName, 3, params2);
-						SendReply(message2, secsTransaction.Id);
+                        SECsMessage acknowledge = Services.ControlDiagnostic.EnhancedRemoteCommandAcknowledge(command.logicalName, 3, rejectedParameters);
+						SendReply(acknowledge, secsTransaction.Id);
 					}
 					else
 					{
@@ -2393,8 +2393,8 @@ namespace Torrozo.Semi.Application.SecsToHost
 				}
 				else
 				{
-                    SECsMessage message2 = Services.ControlDiagnostic.EnhancedRemoteCommandAcknowledge("", 1, null);
-					SendReply(message2, secsTransaction.Id);
+                    SECsMessage acknowledge = Services.ControlDiagnostic.EnhancedRemoteCommandAcknowledge("", 1, null);
+					SendReply(acknowledge, secsTransaction.Id);
 				}
 			}
 			catch (Exception ex)
