@@ -785,8 +785,8 @@ namespace Torrozo.Semi.Application.SecsToHost
 							message.Descriptor = "Alarm Set: "+logicalName;
 							this.Send(message);
 							ActivityTrace(Severity.Info, "Sending Alarm Set Event: "+alarmInfo.eventSet);
-							SECsMessage message2 = Services.DataCollection.EventReportSend(alarmInfo.eventSet);
-							this.Send(message2);
+							SECsMessage eventMessage = Services.DataCollection.EventReportSend(alarmInfo.eventSet);
+							this.Send(eventMessage);
 						}
 						else
 						{
@@ -832,8 +832,8 @@ namespace Torrozo.Semi.Application.SecsToHost
 					this.Send(message);
 					CEID ceid = Services.DataCollection.GetCeIdById(alarmInfo.eventClear);
 					ActivityTrace(Severity.Info, "Sending Alarm Clear Event: "+ceid.logicalName);
-					SECsMessage message2 = Services.DataCollection.EventReportSend(alarmInfo.eventClear);
-					this.Send(message2);
+					SECsMessage eventMessage = Services.DataCollection.EventReportSend(alarmInfo.eventClear);
+					this.Send(eventMessage);
 				}
 				else
 					ActivityTrace(Severity.Warning, "Alarm: "+logicalName+" is not set. Alarm notification will not be sent");
@@ -902,8 +902,8 @@ namespace Torrozo.Semi.Application.SecsToHost
 						{
 							string ecidString = v.id.ToString();
 							base.SetAttribute(GEMVariables.ECChangedId, AttributeType.DV, ecidString);
-							SECsMessage message2 = Services.DataCollection.EventReportSend(GEMEvents.EquipmentConstantChanged);
-							this.Send(message2);
+							SECsMessage eventMessage = Services.DataCollection.EventReportSend(GEMEvents.EquipmentConstantChanged);
+							this.Send(eventMessage);
 						}
 						v.value = value;
 						PersistEquipmentModel();
@@ -1400,8 +1400,8 @@ namespace Torrozo.Semi.Application.SecsToHost
 				ActivityTrace(Severity.Info, "Spooling State: " + state.ToString());
 				if (state == SpoolingState.Inactive)
 				{
-					string SpoolEnabled = GetAttribute(GEMVariables.SpoolEnabled, AttributeType.EC);
-					SECsTracer.Info("EC: SpoolEnabled = " + SpoolEnabled);
+					string spoolEnabled = GetAttribute(GEMVariables.SpoolEnabled, AttributeType.EC);
+					SECsTracer.Info("EC: SpoolEnabled = " + spoolEnabled);
 				}
 				spoolingState = state;
 				SetAttribute(GEMVariables.SpoolState, AttributeType.SV, Convert.ToInt32(spoolingState).ToString());
@@ -2985,10 +2985,10 @@ namespace Torrozo.Semi.Application.SecsToHost
 					#endregion
 					else
 					{
-						RPTIDCollection RPTIDCollectionTemp = new RPTIDCollection();
+						RPTIDCollection newReports = new RPTIDCollection();
 						for (int added = 0; added < e.Transaction.Primary.DataItem[0][1].Count; added++)
 						{
-							RPTIDCollectionTemp.Clear();
+							newReports.Clear();
 							SECsDataItem item = e.Transaction.Primary.DataItem[0][1][added];
 							if (item.Count != 2)
 							{
@@ -3015,10 +3015,10 @@ namespace Torrozo.Semi.Application.SecsToHost
 									CEID ceid = EquipmentModel.DataCollections.CEIDs[i];
 									for (int y = 0 ; y < ceid.RPTIDCollection.Count ; y++ )
 									{
-										RPTIDType rptid2 = ceid.RPTIDCollection[y];
-										if (rptid2.id == rptid.id)
+										RPTIDType linkedReport = ceid.RPTIDCollection[y];
+										if (linkedReport.id == rptid.id)
 										{
-											ceid.RPTIDCollection.Remove(rptid2);
+											ceid.RPTIDCollection.Remove(linkedReport);
 										}
 									}
 								}
@@ -3060,17 +3060,17 @@ namespace Torrozo.Semi.Application.SecsToHost
 								if(rptid.logicalName == "")
 									rptid.logicalName = "HostDefinedReport_"+rptid.id.ToString();
 
-								RPTIDCollectionTemp.Add(rptid);
+								newReports.Add(rptid);
 							}
 							#endregion
 							//End Report Command 3
-							if (RPTIDCollectionTemp != null && item[1].Count > 0)
+							if (newReports != null && item[1].Count > 0)
 							{
 								string value = e.Transaction.Primary.DataItem[0][1][added][0].ToString();
 								ActivityTrace(Severity.Info, "Received define report: ["+value+"] request from Host");
-								for (int added2 = 0; added2 < RPTIDCollectionTemp.Count; added2++)
+								for (int reportIndex = 0; reportIndex < newReports.Count; reportIndex++)
 								{
-									EquipmentModel.DataCollections.RPTIDs.Add(RPTIDCollectionTemp[added2]);
+									EquipmentModel.DataCollections.RPTIDs.Add(newReports[reportIndex]);
 								}
 								reply = Services.ControlDiagnostic.DefineReportAcknowledge(0); //DRACK
 							}
@@ -3238,8 +3238,8 @@ namespace Torrozo.Semi.Application.SecsToHost
 							}
 						}
 					}
-					SECsMessage reply2 = Services.ControlDiagnostic.EnableEventReportAcknowledgement(0);
-					SendReply(reply2, e.Transaction.Id);
+					SECsMessage acknowledge = Services.ControlDiagnostic.EnableEventReportAcknowledgement(0);
+					SendReply(acknowledge, e.Transaction.Id);
 					SetAllCEIDStatus();
 					if (enableEvents)
 					{
@@ -3420,25 +3420,25 @@ namespace Torrozo.Semi.Application.SecsToHost
 		//GET VALUE FROM CURRENT ATTRIBUTE VALUE
 		private long GetAttributeValue(string name, AttributeType type)
 		{
-			string Value = GetAttribute(name, type);
+			string value = GetAttribute(name, type);
 			long returnValue = 0;
-			if (Value != "" &&
-				Value != null)
+			if (value != "" &&
+				value != null)
 			{
-				returnValue = Convert.ToInt64(Value);
+				returnValue = Convert.ToInt64(value);
 			}
 			return returnValue;
 		}
 		private bool GetAttributeBoolValue(string name, AttributeType type)
 		{
-			string Value = GetAttribute(name, type);
+			string value = GetAttribute(name, type);
 			bool returnValue = false;
 			try
 			{
-				if (Value != "" &&
-				Value != null)
+				if (value != "" &&
+				value != null)
 				{
-					returnValue = Convert.ToBoolean(Value);
+					returnValue = Convert.ToBoolean(value);
 				}
 			}
 			catch { }
@@ -3490,10 +3490,10 @@ namespace Torrozo.Semi.Application.SecsToHost
 				SpoolData.Enqueue(message);
 				ActivityTrace(Severity.Info, "Message: " + stream + " is spooled." + "State: " + this.SpoolingState.ToString() + "/" + this.CommunicationState.ToString());
 			}
-			long i =GetAttributeValue(GEMVariables.SpoolCountTotal,AttributeType.SV);
-			i++;													  
+			long spoolCountTotal =GetAttributeValue(GEMVariables.SpoolCountTotal,AttributeType.SV);
+			spoolCountTotal++;													  
 			this.SetAttribute(GEMVariables.SpoolCountActual, AttributeType.SV, SpoolData.Count.ToString());
-			this.SetAttribute(GEMVariables.SpoolCountTotal, AttributeType.SV, i.ToString());
+			this.SetAttribute(GEMVariables.SpoolCountTotal, AttributeType.SV, spoolCountTotal.ToString());
 			this.queueSerializer.Serialize(SpoolData, SpoolDataPersistFile);// save queue to PersistFile to ensure spooled data not lost when restart
 		}
         ///////////////////////////////////////////////////////////////////////////
