@@ -787,7 +787,7 @@ namespace Torrozo.Semi.Application.SecsToHost
                 case "S2F36":
                     return OnLinkEventReportAcknowledgement(transaction);
                 case "S2F38":
-                    return OnEnableDisableEventReportAcknowledement(transaction);
+                    return OnEnableDisableEventReportAcknowledgement(transaction);
                 case "S2F42":
                     return OnLineCollectionReply(transaction);
                 case "S5F4":
@@ -1514,7 +1514,7 @@ namespace Torrozo.Semi.Application.SecsToHost
             return lSelfSecondary;
         }
 
-        private SECsMessage OnEnableDisableEventReportAcknowledement(SECsTransaction transaction)
+        private SECsMessage OnEnableDisableEventReportAcknowledgement(SECsTransaction transaction)
         {
             if (transaction.Secondary.DataItem.Count != 1)
             {

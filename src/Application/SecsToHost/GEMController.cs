@@ -1899,13 +1899,13 @@ namespace Torrozo.Semi.Application.SecsToHost
 		}
 
         ///////////////////////////////////////////////////////////////////////////
-        //ProcessProcessProgramChangeInferior
+        //ProcessNewEquipmentConstantSend
         //  Description:
         //      Processes S2F15 - New Equipment Constant Send. Every ECID is
         //      checked against the tool model and its value type before the
         //      new values are stored.
         ///////////////////////////////////////////////////////////////////////////
-		private void ProcessProcessProgramChangeInferior(SECsTransaction secsTransaction)
+		private void ProcessNewEquipmentConstantSend(SECsTransaction secsTransaction)
 		{
 			if (secsTransaction.Primary.DataItem.Count != 1)
 			{
@@ -2576,12 +2576,12 @@ namespace Torrozo.Semi.Application.SecsToHost
 			
 		}
         ///////////////////////////////////////////////////////////////////////////
-        //ProcessIndividusalReportRequest
+        //ProcessIndividualReportRequest
         // Description:
         //		s6f19  Individual Report Request  
         // 		  REPID  U
         ///////////////////////////////////////////////////////////////////////////
-		private void ProcessIndividusalReportRequest(SECsTransaction secsTransaction)
+		private void ProcessIndividualReportRequest(SECsTransaction secsTransaction)
 		{
 			// Validate the data length in the received message
 			if (secsTransaction.Primary.DataItem.Count != 1)
@@ -2882,7 +2882,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 					ProcessEquipmentConstantRequest(e.Transaction);
 					break;
 				case ("S2F15"):
-					ProcessProcessProgramChangeInferior(e.Transaction);
+					ProcessNewEquipmentConstantSend(e.Transaction);
 					break;
 				case ("S2F17"):
 					ProcessDefDateTimeRequest(e.Transaction);
@@ -3277,7 +3277,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 					break;
 				// Request Individual Report
 				case ("S6F19"):
-					this.ProcessIndividusalReportRequest(e.Transaction);
+					this.ProcessIndividualReportRequest(e.Transaction);
 					break;
 				// Request to Enable or Purge Spooling
 				case ("S6F23"):
