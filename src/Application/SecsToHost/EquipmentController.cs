@@ -1637,8 +1637,8 @@ namespace Torrozo.Semi.Application.SecsToHost
             if (alarmIdentifier == null)
             {
                 ActivityTrace(Severity.Error, "Alarm Id: " + transaction.Primary.DataItem[0][1].Value.ToString() + " is not defined in the Tool Model");
-                byte[] onedim = { 1 };
-                ssm.DataItem["ACKC5"].Value = onedim;
+                byte[] rejected = { 1 };
+                ssm.DataItem["ACKC5"].Value = rejected;
                 transaction.Secondary = ssm;
                 ReplyOutStream(transaction);
             }
@@ -1683,14 +1683,14 @@ namespace Torrozo.Semi.Application.SecsToHost
 
                     transaction.Primary = psm;
 
-                    byte[] _statusvariablearray = { 0 };
-                    ssm.DataItem["ACKC5"].Value = _statusvariablearray;
+                    byte[] accepted = { 0 };
+                    ssm.DataItem["ACKC5"].Value = accepted;
                     transaction.Secondary = ssm;
                 }
                 else
                 {
-                    byte[] onedim = { 1 };
-                    ssm.DataItem["ACKC5"].Value = onedim;
+                    byte[] rejected = { 1 };
+                    ssm.DataItem["ACKC5"].Value = rejected;
                     transaction.Secondary = ssm;
                 }
 
@@ -1938,14 +1938,14 @@ namespace Torrozo.Semi.Application.SecsToHost
                 return;
             }
 
-            SECsMessage psm0 = transaction.Primary;
-            psm0.DataItem[0].Name = "Ln";
-            psm0.DataItem[0][0].Name = "PPID";
-            psm0.DataItem[0][1].Name = "LENGTH";
+            SECsMessage primary = transaction.Primary;
+            primary.DataItem[0].Name = "Ln";
+            primary.DataItem[0][0].Name = "PPID";
+            primary.DataItem[0][1].Name = "LENGTH";
             // Process program requests are handed to the application, which must send the reply
             // itself when NeedReply is set.
-            psm0.NeedReply = transaction.NeedReply;
-            FirePrimaryEvent(PrimaryEventType.ProcessProgramLoadInquire, psm0, transaction.Id);
+            primary.NeedReply = transaction.NeedReply;
+            FirePrimaryEvent(PrimaryEventType.ProcessProgramLoadInquire, primary, transaction.Id);
         }
 
         private void OnProcessProgramSendRequest(SECsTransaction transaction)
@@ -1956,12 +1956,12 @@ namespace Torrozo.Semi.Application.SecsToHost
                 return;
             }
 
-            SECsMessage psm0 = transaction.Primary;
-            psm0.DataItem[0].Name = "Ln";
-            psm0.DataItem[0][0].Name = "PPID";
-            psm0.DataItem[0][1].Name = "PPBODY";
-            psm0.NeedReply = transaction.NeedReply;
-            FirePrimaryEvent(PrimaryEventType.ProcessProgramSend, psm0, transaction.Id);            
+            SECsMessage primary = transaction.Primary;
+            primary.DataItem[0].Name = "Ln";
+            primary.DataItem[0][0].Name = "PPID";
+            primary.DataItem[0][1].Name = "PPBODY";
+            primary.NeedReply = transaction.NeedReply;
+            FirePrimaryEvent(PrimaryEventType.ProcessProgramSend, primary, transaction.Id);            
         }
 
         private void OnProcessProgramRequest(SECsTransaction transaction)
@@ -1972,10 +1972,10 @@ namespace Torrozo.Semi.Application.SecsToHost
                 return;
             }
 
-            SECsMessage psm0 = transaction.Primary;            
-            psm0.DataItem[0].Name = "PPID";
-            psm0.NeedReply = transaction.NeedReply;            
-            FirePrimaryEvent(PrimaryEventType.ProcessProgramRequest, psm0, transaction.Id);
+            SECsMessage primary = transaction.Primary;            
+            primary.DataItem[0].Name = "PPID";
+            primary.NeedReply = transaction.NeedReply;            
+            FirePrimaryEvent(PrimaryEventType.ProcessProgramRequest, primary, transaction.Id);
         }
 
         private void OnDeleteProcessProgramRequest(SECsTransaction transaction)
@@ -2100,11 +2100,11 @@ namespace Torrozo.Semi.Application.SecsToHost
 
         private SECsMessage OnProcessProgramListNamesReply(SECsTransaction transaction)
         {
-            SECsMessage psm = new SECsMessage();
-            psm.Stream = 7;
-            psm.Function = 20;
-            psm.DataItem.Add("Ln");
-            psm.DataItem["Ln"].Format = SECsFormat.List;
+            SECsMessage ssm = new SECsMessage();
+            ssm.Stream = 7;
+            ssm.Function = 20;
+            ssm.DataItem.Add("Ln");
+            ssm.DataItem["Ln"].Format = SECsFormat.List;
 
             if (transaction.Secondary.DataItem.Count != 1)
             {
@@ -2114,14 +2114,14 @@ namespace Torrozo.Semi.Application.SecsToHost
 
             for (int i = 0; i < transaction.Secondary.DataItem[0].Count; i++)
             {
-                psm.DataItem["Ln"].Add();
-                psm.DataItem["Ln"][i].Format = transaction.Secondary.DataItem[0][i].Format;
-                psm.DataItem["Ln"][i].Value = transaction.Secondary.DataItem[0][i].Value;
+                ssm.DataItem["Ln"].Add();
+                ssm.DataItem["Ln"][i].Format = transaction.Secondary.DataItem[0][i].Format;
+                ssm.DataItem["Ln"][i].Value = transaction.Secondary.DataItem[0][i].Value;
             }
 
-            transaction.Secondary = psm;
+            transaction.Secondary = ssm;
             FireSecondaryEvent(SecondaryEventType.CurrentEPPDReply, transaction);
-            return psm;
+            return ssm;
         }
 
         #endregion
@@ -2328,7 +2328,7 @@ namespace Torrozo.Semi.Application.SecsToHost
             secsMessage.Stream = 14;
             secsMessage.Function = 2;
 
-            GAD cvar = new GAD();                       
+            GAD attributeData = new GAD();                       
             if (!this.IsValidStructure(14, 2, transaction.Secondary.DataItem, 1, ref flag))
             {
                 return null;
@@ -2356,14 +2356,14 @@ namespace Torrozo.Semi.Application.SecsToHost
                             secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()]["OBJID"].Format = transaction.Secondary.DataItem[0][0][i][0].Format;
                             secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()]["OBJID"].Value = transaction.Secondary.DataItem[0][0][i][0].Value;
 
-                            OSAttributeCollection coll = new OSAttributeCollection();
+                            OSAttributeCollection attributes = new OSAttributeCollection();
 
                             secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()].AddList();
                             for (int j = 0; j < transaction.Secondary.DataItem[0][0][i][1].Count; j++)
                             {
                                 if (IsValidStructure(14, 2, transaction.Secondary.DataItem[0][0][i][1][j], 2, ref flag))
                                 {
-                                    OSAttribute Oitem = new OSAttribute();
+                                    OSAttribute attribute = new OSAttribute();
 
                                     secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()]["Ln"].Add("Ln" + j.ToString());
                                     secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()]["Ln"]["Ln" + j.ToString()].Format = SECsFormat.List;
@@ -2371,28 +2371,28 @@ namespace Torrozo.Semi.Application.SecsToHost
                                     secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()]["Ln"]["Ln" + j.ToString()].Add("ATTRID");
                                     secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()]["Ln"]["Ln" + j.ToString()]["ATTRID"].Format = transaction.Secondary.DataItem[0][0][i][1][j][0].Format;
                                     secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()]["Ln"]["Ln" + j.ToString()]["ATTRID"].Value = transaction.Secondary.DataItem[0][0][i][1][j][0].Value;
-                                    Oitem.Id = transaction.Secondary.DataItem[0][0][i][1][j][0].Value.ToString();
+                                    attribute.Id = transaction.Secondary.DataItem[0][0][i][1][j][0].Value.ToString();
 
                                     secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()]["Ln"]["Ln" + j.ToString()].Add("ATTRDATA");
                                     secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()]["Ln"]["Ln" + j.ToString()]["ATTRDATA"].Format = transaction.Secondary.DataItem[0][0][i][1][j][1].Format;
-                                    Oitem.AttrDataFormat = transaction.Secondary.DataItem[0][0][i][1][j][1].Format;
+                                    attribute.AttrDataFormat = transaction.Secondary.DataItem[0][0][i][1][j][1].Format;
 
                                     if (transaction.Secondary.DataItem[0][0][i][1][j][1].Format == SECsFormat.List)
                                     {
                                         secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()]["Ln"]["Ln" + j.ToString()]["ATTRDATA"] = transaction.Secondary.DataItem[0][0][i][1][j][1];
-                                        Oitem.Data = transaction.Secondary.DataItem[0][0][i][1][j][1];
+                                        attribute.Data = transaction.Secondary.DataItem[0][0][i][1][j][1];
                                     }
                                     else
                                     {
                                         secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()]["Ln"]["Ln" + j.ToString()]["ATTRDATA"].Value = transaction.Secondary.DataItem[0][0][i][1][j][1].Value;
-                                        Oitem.Data = transaction.Secondary.DataItem[0][0][i][1][j][1].Value;
+                                        attribute.Data = transaction.Secondary.DataItem[0][0][i][1][j][1].Value;
                                     }
 
-                                    coll.Add(Oitem);
+                                    attributes.Add(attribute);
                                 }
                             }
 
-                            cvar.Objects.Add(transaction.Secondary.DataItem[0][0][i][0].Value.ToString(), coll);
+                            attributeData.Objects.Add(transaction.Secondary.DataItem[0][0][i][0].Value.ToString(), attributes);
                         }
                     }
 
@@ -2404,7 +2404,7 @@ namespace Torrozo.Semi.Application.SecsToHost
                         secsMessage.DataItem["Ln"]["ACK"]["OBJACK"].Format = transaction.Secondary.DataItem[0][1][0].Format;
                         secsMessage.DataItem["Ln"]["ACK"]["OBJACK"].Value = transaction.Secondary.DataItem[0][1][0].Value;
 
-                        cvar.Acknowledgement.ObjAck = transaction.Secondary.DataItem[0][1][0].Value.ToString();
+                        attributeData.Acknowledgement.ObjAck = transaction.Secondary.DataItem[0][1][0].Value.ToString();
 
                         secsMessage.DataItem["Ln"]["ACK"].AddList();
 
@@ -2423,13 +2423,13 @@ namespace Torrozo.Semi.Application.SecsToHost
                                 secsMessage.DataItem["Ln"]["ACK"]["Ln"]["Ln" + i.ToString()]["ERRTEXT"].Format = transaction.Secondary.DataItem[0][1][1][i][1].Format;
                                 secsMessage.DataItem["Ln"]["ACK"]["Ln"]["Ln" + i.ToString()]["ERRTEXT"].Value = transaction.Secondary.DataItem[0][1][1][i][1].Value;
 
-                                cvar.Acknowledgement.ErrorReports.Add(Convert.ToInt16(transaction.Secondary.DataItem[0][1][1][i][0].Value), transaction.Secondary.DataItem[0][1][1][i][1].Value.ToString());
+                                attributeData.Acknowledgement.ErrorReports.Add(Convert.ToInt16(transaction.Secondary.DataItem[0][1][1][i][0].Value), transaction.Secondary.DataItem[0][1][1][i][1].Value.ToString());
                             }
                         }
                     }
                     if (flag)
                     {
-                        secsMessage.DataItem.Value = cvar;
+                        secsMessage.DataItem.Value = attributeData;
                         transaction.Secondary = secsMessage;
 
                         FireSecondaryEvent(SecondaryEventType.GetAttributeDataReply, transaction);
@@ -2447,7 +2447,7 @@ namespace Torrozo.Semi.Application.SecsToHost
             secsMessage.Stream = 14;
             secsMessage.Function = 4;
 
-            SAD cvar = new SAD();
+            SAD attributeData = new SAD();
 
             if (!IsValidStructure(14, 4, transaction.Secondary.DataItem, 1, ref flag))
             {
@@ -2476,14 +2476,14 @@ namespace Torrozo.Semi.Application.SecsToHost
                             secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()]["OBJID"].Format = transaction.Secondary.DataItem[0][0][i][0].Format;
                             secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()]["OBJID"].Value = transaction.Secondary.DataItem[0][0][i][0].Value;
 
-                            OSAttributeCollection coll = new OSAttributeCollection();
+                            OSAttributeCollection attributes = new OSAttributeCollection();
 
                             secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()].AddList();
                             for (int j = 0; j < transaction.Secondary.DataItem[0][0][i][1].Count; j++)
                             {
                                 if (IsValidStructure(14, 4, transaction.Secondary.DataItem[0][0][i][1][j], 2, ref flag))
                                 {
-                                    OSAttribute Oitem = new OSAttribute();
+                                    OSAttribute attribute = new OSAttribute();
 
                                     secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()]["Ln"].Add("Ln" + j.ToString());
                                     secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()]["Ln"]["Ln" + j.ToString()].Format = SECsFormat.List;
@@ -2491,28 +2491,28 @@ namespace Torrozo.Semi.Application.SecsToHost
                                     secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()]["Ln"]["Ln" + j.ToString()].Add("ATTRID");
                                     secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()]["Ln"]["Ln" + j.ToString()]["ATTRID"].Format = transaction.Secondary.DataItem[0][0][i][1][j][0].Format;
                                     secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()]["Ln"]["Ln" + j.ToString()]["ATTRID"].Value = transaction.Secondary.DataItem[0][0][i][1][j][0].Value;
-                                    Oitem.Id = transaction.Secondary.DataItem[0][0][i][1][j][0].Value.ToString();
+                                    attribute.Id = transaction.Secondary.DataItem[0][0][i][1][j][0].Value.ToString();
 
                                     secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()]["Ln"]["Ln" + j.ToString()].Add("ATTRDATA");
                                     secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()]["Ln"]["Ln" + j.ToString()]["ATTRDATA"].Format = transaction.Secondary.DataItem[0][0][i][1][j][1].Format;
-                                    Oitem.AttrDataFormat = transaction.Secondary.DataItem[0][0][i][1][j][1].Format;
+                                    attribute.AttrDataFormat = transaction.Secondary.DataItem[0][0][i][1][j][1].Format;
 
                                     if (transaction.Secondary.DataItem[0][0][i][1][j][1].Format == SECsFormat.List)
                                     {
                                         secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()]["Ln"]["Ln" + j.ToString()]["ATTRDATA"] = transaction.Secondary.DataItem[0][0][i][1][j][1];
-                                        Oitem.Data = transaction.Secondary.DataItem[0][0][i][1][j][1];
+                                        attribute.Data = transaction.Secondary.DataItem[0][0][i][1][j][1];
                                     }
                                     else
                                     {
                                         secsMessage.DataItem["Ln"]["OBJECTS"]["Ln" + i.ToString()]["Ln"]["Ln" + j.ToString()]["ATTRDATA"].Value = transaction.Secondary.DataItem[0][0][i][1][j][1].Value;
-                                        Oitem.Data = transaction.Secondary.DataItem[0][0][i][1][j][1].Value;
+                                        attribute.Data = transaction.Secondary.DataItem[0][0][i][1][j][1].Value;
                                     }
 
-                                    coll.Add(Oitem);
+                                    attributes.Add(attribute);
                                 }
                             }
 
-                            cvar.Objects.Add(transaction.Secondary.DataItem[0][0][i][0].Value.ToString(), coll);
+                            attributeData.Objects.Add(transaction.Secondary.DataItem[0][0][i][0].Value.ToString(), attributes);
                         }
                     }
 
@@ -2524,7 +2524,7 @@ namespace Torrozo.Semi.Application.SecsToHost
                         secsMessage.DataItem["Ln"]["ACK"]["OBJACK"].Format = transaction.Secondary.DataItem[0][1][0].Format;
                         secsMessage.DataItem["Ln"]["ACK"]["OBJACK"].Value = transaction.Secondary.DataItem[0][1][0].Value;
 
-                        cvar.Acknowledgement.ObjAck = transaction.Secondary.DataItem[0][1][0].Value.ToString();
+                        attributeData.Acknowledgement.ObjAck = transaction.Secondary.DataItem[0][1][0].Value.ToString();
 
                         secsMessage.DataItem["Ln"]["ACK"].AddList();
 
@@ -2543,13 +2543,13 @@ namespace Torrozo.Semi.Application.SecsToHost
                                 secsMessage.DataItem["Ln"]["ACK"]["Ln"]["Ln" + i.ToString()]["ERRTEXT"].Format = transaction.Secondary.DataItem[0][1][1][i][1].Format;
                                 secsMessage.DataItem["Ln"]["ACK"]["Ln"]["Ln" + i.ToString()]["ERRTEXT"].Value = transaction.Secondary.DataItem[0][1][1][i][1].Value;
 
-                                cvar.Acknowledgement.ErrorReports.Add(Convert.ToInt16(transaction.Secondary.DataItem[0][1][1][i][0].Value), transaction.Secondary.DataItem[0][1][1][i][1].Value.ToString());
+                                attributeData.Acknowledgement.ErrorReports.Add(Convert.ToInt16(transaction.Secondary.DataItem[0][1][1][i][0].Value), transaction.Secondary.DataItem[0][1][1][i][1].Value.ToString());
                             }
                         }
                     }
                     if (flag)
                     {
-                        secsMessage.DataItem.Value = cvar;
+                        secsMessage.DataItem.Value = attributeData;
                         transaction.Secondary = secsMessage;
                         FireSecondaryEvent(SecondaryEventType.SetAttributeDataReply, transaction);
                         return secsMessage;
@@ -2566,7 +2566,7 @@ namespace Torrozo.Semi.Application.SecsToHost
             secsMessage.Stream = 14;
             secsMessage.Function = 10;
 
-            COA cvar = new COA();
+            COA createAck = new COA();
 
             if (!IsValidStructure(14, 10, transaction.Secondary.DataItem, 1, ref flag))
             {
@@ -2578,23 +2578,23 @@ namespace Torrozo.Semi.Application.SecsToHost
                 if (IsValidStructure(14, 10, transaction.Secondary.DataItem[0], 3, ref flag))
                 {
                     secsMessage.DataItem[0][0].Name = "OBJSPEC";
-                    cvar.ObjSpec = secsMessage.DataItem[0][0].Value.ToString();
+                    createAck.ObjSpec = secsMessage.DataItem[0][0].Value.ToString();
                     secsMessage.DataItem[0][1].Name = "ATTRIBUTES";
-                    SECsDataItem s_var = secsMessage.DataItem[0][1];
+                    SECsDataItem attributes = secsMessage.DataItem[0][1];
 
-                    for (int i = 0; i < s_var.Count; i++)
+                    for (int i = 0; i < attributes.Count; i++)
                     {
-                        if (IsValidStructure(14, 10, s_var[i], 2, ref flag))
+                        if (IsValidStructure(14, 10, attributes[i], 2, ref flag))
                         {
-                            s_var[i][0].Name = "ATTRID";
-                            s_var[i][1].Name = "ATTRDATA";
-                            if (s_var[i][1].Format != SECsFormat.List)
+                            attributes[i][0].Name = "ATTRID";
+                            attributes[i][1].Name = "ATTRDATA";
+                            if (attributes[i][1].Format != SECsFormat.List)
                             {
-                                cvar.Attributes.Add(s_var[i][0].Value.ToString(), s_var[i][1].Value, s_var[i][1].Format);
+                                createAck.Attributes.Add(attributes[i][0].Value.ToString(), attributes[i][1].Value, attributes[i][1].Format);
                             }
                             else
                             {
-                                cvar.Attributes.Add(s_var[i][0].Value.ToString(), s_var[i][1], SECsFormat.List);
+                                createAck.Attributes.Add(attributes[i][0].Value.ToString(), attributes[i][1], SECsFormat.List);
                             }
                         }
                     }
@@ -2603,16 +2603,16 @@ namespace Torrozo.Semi.Application.SecsToHost
                     if (IsValidStructure(14, 10, secsMessage.DataItem[0][2], 2, ref flag))
                     {
                         secsMessage.DataItem[0][2][0].Name = "OBJACK";
-                        cvar.Acknowledgement.ObjAck = secsMessage.DataItem[0][2][0].Value.ToString();
-                        SECsDataItem _var = secsMessage.DataItem[0][2][1];
+                        createAck.Acknowledgement.ObjAck = secsMessage.DataItem[0][2][0].Value.ToString();
+                        SECsDataItem errors = secsMessage.DataItem[0][2][1];
 
-                        for (int i = 0; i < _var.Count; i++)
+                        for (int i = 0; i < errors.Count; i++)
                         {
-                            if (IsValidStructure(14, 10, _var[i], 2, ref flag))
+                            if (IsValidStructure(14, 10, errors[i], 2, ref flag))
                             {
-                                _var[i][0].Name = "ERRCODE";
-                                _var[i][1].Name = "ERRTEXT";
-                                cvar.Acknowledgement.ErrorReports.Add(Convert.ToInt16(_var[i][0].Value), _var[i][1].Value.ToString());
+                                errors[i][0].Name = "ERRCODE";
+                                errors[i][1].Name = "ERRTEXT";
+                                createAck.Acknowledgement.ErrorReports.Add(Convert.ToInt16(errors[i][0].Value), errors[i][1].Value.ToString());
                             }
                         }
                     }
@@ -2620,7 +2620,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 
                 if (flag)
                 {
-                    secsMessage.DataItem.Value = cvar;
+                    secsMessage.DataItem.Value = createAck;
                     FireSecondaryEvent(SecondaryEventType.CreateObjectAck, transaction);
                     return secsMessage;
                 }
@@ -2635,7 +2635,7 @@ namespace Torrozo.Semi.Application.SecsToHost
             secsMessage.Stream = 14;
             secsMessage.Function = 12;
 
-            DOA cvar = new DOA();
+            DOA deleteAck = new DOA();
 
             if (!IsValidStructure(14, 12, transaction.Secondary.DataItem, 1, ref flag))
             {
@@ -2647,21 +2647,21 @@ namespace Torrozo.Semi.Application.SecsToHost
                 if (IsValidStructure(14, 12, transaction.Secondary.DataItem[0], 2, ref flag))
                 {
                     secsMessage.DataItem[0][0].Name = "ATTRIBUTES";
-                    SECsDataItem s_var = secsMessage.DataItem[0][0];
+                    SECsDataItem attributes = secsMessage.DataItem[0][0];
 
-                    for (int i = 0; i < s_var.Count; i++)
+                    for (int i = 0; i < attributes.Count; i++)
                     {
-                        if (IsValidStructure(14, 12, s_var[i], 2, ref flag))
+                        if (IsValidStructure(14, 12, attributes[i], 2, ref flag))
                         {
-                            s_var[i][0].Name = "ATTRID";
-                            s_var[i][1].Name = "ATTRDATA";
-                            if (s_var[i][1].Format != SECsFormat.List)
+                            attributes[i][0].Name = "ATTRID";
+                            attributes[i][1].Name = "ATTRDATA";
+                            if (attributes[i][1].Format != SECsFormat.List)
                             {
-                                cvar.Attributes.Add(s_var[i][0].Value.ToString(), s_var[i][1].Value, s_var[i][1].Format);
+                                deleteAck.Attributes.Add(attributes[i][0].Value.ToString(), attributes[i][1].Value, attributes[i][1].Format);
                             }
                             else
                             {
-                                cvar.Attributes.Add(s_var[i][0].Value.ToString(), s_var[i][1], SECsFormat.List);
+                                deleteAck.Attributes.Add(attributes[i][0].Value.ToString(), attributes[i][1], SECsFormat.List);
                             }
                         }
                     }
@@ -2670,17 +2670,17 @@ namespace Torrozo.Semi.Application.SecsToHost
                     if (IsValidStructure(14, 12, secsMessage.DataItem[0][1], 2, ref flag))
                     {
                         secsMessage.DataItem[0][1][0].Name = "OBJACK";
-                        cvar.Acknowledgement.ObjAck = secsMessage.DataItem[0][1][0].Value.ToString();
-                        SECsDataItem _var = secsMessage.DataItem[0][1][1];
+                        deleteAck.Acknowledgement.ObjAck = secsMessage.DataItem[0][1][0].Value.ToString();
+                        SECsDataItem errors = secsMessage.DataItem[0][1][1];
 
 
-                        for (int i = 0; i < _var.Count; i++)
+                        for (int i = 0; i < errors.Count; i++)
                         {
-                            if (IsValidStructure(14, 12, _var[i], 2, ref flag))
+                            if (IsValidStructure(14, 12, errors[i], 2, ref flag))
                             {
-                                _var[i][0].Name = "ERRCODE";
-                                _var[i][1].Name = "ERRTEXT";
-                                cvar.Acknowledgement.ErrorReports.Add(Convert.ToInt16(_var[i][0].Value), _var[i][1].Value.ToString());
+                                errors[i][0].Name = "ERRCODE";
+                                errors[i][1].Name = "ERRTEXT";
+                                deleteAck.Acknowledgement.ErrorReports.Add(Convert.ToInt16(errors[i][0].Value), errors[i][1].Value.ToString());
                             }
                         }
                     }
@@ -2688,7 +2688,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 
                 if (flag)
                 {
-                    secsMessage.DataItem.Value = cvar;
+                    secsMessage.DataItem.Value = deleteAck;
                     FireSecondaryEvent(SecondaryEventType.DeleteObjectAck, transaction);
                     return secsMessage;
                 }
@@ -2703,7 +2703,7 @@ namespace Torrozo.Semi.Application.SecsToHost
             secsMessage.Stream = 14;
             secsMessage.Function = 20;
 
-            GSA cvar = new GSA();
+            GSA serviceAck = new GSA();
 
             if (!IsValidStructure(14, 20, transaction.Secondary.DataItem, 1, ref flag))
             {
@@ -2723,23 +2723,23 @@ namespace Torrozo.Semi.Application.SecsToHost
                         return null;
                     }
 
-                    cvar.LinkId = Convert.ToInt32(secsMessage.DataItem[0][1].Value);
-                    cvar.SvcAck = secsMessage.DataItem[0][0].Value.ToString();
-                    SECsDataItem s_var = secsMessage.DataItem[0][2];
+                    serviceAck.LinkId = Convert.ToInt32(secsMessage.DataItem[0][1].Value);
+                    serviceAck.SvcAck = secsMessage.DataItem[0][0].Value.ToString();
+                    SECsDataItem parameters = secsMessage.DataItem[0][2];
 
-                    for (int i = 0; i < s_var.Count; i++)
+                    for (int i = 0; i < parameters.Count; i++)
                     {
-                        if (IsValidStructure(14, 20, s_var[i], 2, ref flag))
+                        if (IsValidStructure(14, 20, parameters[i], 2, ref flag))
                         {
-                            s_var[i][0].Name = "SPNAME";
-                            s_var[i][1].Name = "SPVAL";
-                            if (s_var[i][1].Format != SECsFormat.List)
+                            parameters[i][0].Name = "SPNAME";
+                            parameters[i][1].Name = "SPVAL";
+                            if (parameters[i][1].Format != SECsFormat.List)
                             {
-                                cvar.Parameters.Add(s_var[i][0].Value.ToString(), s_var[i][1].Value, s_var[i][1].Format);
+                                serviceAck.Parameters.Add(parameters[i][0].Value.ToString(), parameters[i][1].Value, parameters[i][1].Format);
                             }
                             else
                             {
-                                cvar.Parameters.Add(s_var[i][0].Value.ToString(), s_var[i][1], SECsFormat.List);
+                                serviceAck.Parameters.Add(parameters[i][0].Value.ToString(), parameters[i][1], SECsFormat.List);
                             }
                         }
                     }
@@ -2747,7 +2747,7 @@ namespace Torrozo.Semi.Application.SecsToHost
 
                 if (flag)
                 {
-                    secsMessage.DataItem.Value = cvar;
+                    secsMessage.DataItem.Value = serviceAck;
                     FireSecondaryEvent(SecondaryEventType.GenericServiceAck, transaction);
                     return secsMessage;
                 }
