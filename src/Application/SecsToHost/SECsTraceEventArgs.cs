@@ -26,12 +26,12 @@ namespace Torrozo.Semi.Application.SecsToHost
             get { return sampleTime; }
             set { sampleTime = value; }
         }
-        private Torrozo.Semi.Common.SECsDataItem secsDataItem;
+        private Torrozo.Semi.Common.SECsDataItem sampleData;
 
         public Torrozo.Semi.Common.SECsDataItem SampleData
         {
-            get { return secsDataItem; }
-            set { secsDataItem = value; }
+            get { return sampleData; }
+            set { sampleData = value; }
         }
     }
 }
