@@ -202,10 +202,8 @@ namespace Torrozo.Semi.Application.MessageServices
                     for (var j = 0; j < report.ReportVariableCollection.Count; j++)
                     {
                         var variable = report.ReportVariableCollection[j];
-                        var svid = new VariableType();
                         // Each entry is whatever the lookup returns: null for an id no variable has.
-                        svid = TraceGetVariableById(variable.id);
-                        svidList[j] = svid;
+                        svidList[j] = TraceGetVariableById(variable.id);
                     }
                 }
             }
@@ -383,35 +381,35 @@ namespace Torrozo.Semi.Application.MessageServices
         /// Searches status variables, then equipment constants, then data variables, and the first
         /// id match wins.
         /// </summary>
-        private VariableType TraceGetVariableById(long svid)
+        private VariableType TraceGetVariableById(long variableId)
         {
-            VariableType separateSvid = null;
+            VariableType variable = null;
 
             //!  Looking the SVID collection
-            var temp = EquipmentModel.StatusVariables.SVIDCollection;
-            for (var i = 0; i < temp.Count; i++)
+            var statusVariables = EquipmentModel.StatusVariables.SVIDCollection;
+            for (var i = 0; i < statusVariables.Count; i++)
             {
-                separateSvid = temp[i];
-                if (separateSvid.id == svid)
-                    return separateSvid;
+                variable = statusVariables[i];
+                if (variable.id == variableId)
+                    return variable;
             }
 
             //!  Looking in the EC collection
-            var tempEc = EquipmentModel.EquipmentConstants.ECIDCollection;
-            for (var i = 0; i < tempEc.Count; i++)
+            var equipmentConstants = EquipmentModel.EquipmentConstants.ECIDCollection;
+            for (var i = 0; i < equipmentConstants.Count; i++)
             {
-                separateSvid = tempEc[i];
-                if (separateSvid.id == svid)
-                    return separateSvid;
+                variable = equipmentConstants[i];
+                if (variable.id == variableId)
+                    return variable;
             }
 
             //!  Looking in the DV collection
-            var tempDv = EquipmentModel.DataVariables.DVIDCollection;
-            for (var i = 0; i < tempDv.Count; i++)
+            var dataVariables = EquipmentModel.DataVariables.DVIDCollection;
+            for (var i = 0; i < dataVariables.Count; i++)
             {
-                separateSvid = tempDv[i];
-                if (separateSvid.id == svid)
-                    return separateSvid;
+                variable = dataVariables[i];
+                if (variable.id == variableId)
+                    return variable;
             }
 
             return null;
