@@ -87,8 +87,7 @@ namespace Torrozo.Semi.Application.MessageServices
                     {
                         // For list format, attr.Data must already be a SECsDataItem. Any other
                         // type raises InvalidCastException here.
-                        SECsDataItem items2 = (SECsDataItem)attr.Data;
-                        items["Ln"]["QUALIFIERS"][i]["ATTRDATA"] = items2;
+                        items["Ln"]["QUALIFIERS"][i]["ATTRDATA"] = (SECsDataItem)attr.Data;
                     }
                     else
                     {
@@ -173,8 +172,7 @@ namespace Torrozo.Semi.Application.MessageServices
                         // List-format attribute data must already be a SECsDataItem. It is not
                         // wrapped in a try here, so a bad type surfaces as a plain
                         // InvalidCastException.
-                        SECsDataItem items = (SECsDataItem)osAttr.Data;
-                        newMessage.DataItem["Ln"]["OBJECTS"][i][1][j]["ATTRDATA"] = items;
+                        newMessage.DataItem["Ln"]["OBJECTS"][i][1][j]["ATTRDATA"] = (SECsDataItem)osAttr.Data;
                     }
                 }
             }
@@ -276,8 +274,7 @@ namespace Torrozo.Semi.Application.MessageServices
                     {
                         // A cast failure here is rethrown with a generic message. Any other
                         // failure is rethrown through the catch below.
-                        SECsDataItem items2 = (SECsDataItem)attr.Data;
-                        items["Ln"]["ATTRIBUTES"][i]["ATTRDATA"] = items2;
+                        items["Ln"]["ATTRIBUTES"][i]["ATTRDATA"] = (SECsDataItem)attr.Data;
                     }
                     catch (InvalidCastException)
                     {
@@ -337,8 +334,7 @@ namespace Torrozo.Semi.Application.MessageServices
                     items["Ln"]["Ln"][i]["ATTRDATA"].Value = attr.Data;
                 else
                 {
-                    SECsDataItem items2 = (SECsDataItem)attr.Data;
-                    items["Ln"]["Ln"][i]["ATTRDATA"] = items2;
+                    items["Ln"]["Ln"][i]["ATTRDATA"] = (SECsDataItem)attr.Data;
                 }
             }
 
@@ -382,8 +378,7 @@ namespace Torrozo.Semi.Application.MessageServices
                     items["Ln"]["Ln"][i]["ATTRDATA"].Value = attr.Data;
                 else
                 {
-                    SECsDataItem items2 = (SECsDataItem)attr.Data;
-                    items["Ln"]["Ln"][i]["ATTRDATA"] = items2;
+                    items["Ln"]["Ln"][i]["ATTRDATA"] = (SECsDataItem)attr.Data;
                 }
             }
 
@@ -441,8 +436,7 @@ namespace Torrozo.Semi.Application.MessageServices
                 else
                 {
                     // For list format, SPVal must already be a SECsDataItem, or the cast throws.
-                    SECsDataItem items2 = (SECsDataItem)servParam.SPVal;
-                    items["Ln"]["Ln"][i]["SPVAL"] = items2;
+                    items["Ln"]["Ln"][i]["SPVAL"] = (SECsDataItem)servParam.SPVal;
                 }
             }
 
