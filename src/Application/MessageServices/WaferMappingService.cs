@@ -183,7 +183,7 @@ namespace Torrozo.Semi.Application.MessageServices
                 }
                 else
                 {
-                    int[] intPoint = new int[2] { System.Convert.ToInt32(refp.XPoint), System.Convert.ToInt32(refp.YPoint) };
+                    int[] intPoint = new int[2] { refp.XPoint, refp.YPoint };
                     sm.DataItem[0]["Ln"].Add(i.ToString(), intPoint, SECsFormat.I4);
                 }
                 // Marks the X,Y pair as one array item rather than two separate values.
@@ -219,8 +219,7 @@ namespace Torrozo.Semi.Application.MessageServices
             else
             {
                 // Any format other than U1 sends NULBC as ASCII text.
-                string nulbc = wafermap.NULBC;
-                sm.DataItem[0].Add("NULBC", nulbc, SECsFormat.Ascii);
+                sm.DataItem[0].Add("NULBC", wafermap.NULBC, SECsFormat.Ascii);
             }
 
             sm.DataItem[0].Add("PRDCT", wafermap.PRDCT, (SECsFormat)base.EquipmentModel.SecsItemFormats.prdct);
