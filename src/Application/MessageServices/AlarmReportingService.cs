@@ -78,16 +78,16 @@ namespace Torrozo.Semi.Application.MessageServices
         public SECsMessage EnableAlarm(bool isToEnable)
         {
             SECsMessage enableAlarmMessage = CreateMessage(true, 5, 3);
-            byte[] ceed;
+            byte[] aled;
             if (isToEnable)
             {
                 // For ALED, 128 enables the alarm and 0 disables it.
-                ceed = new Byte[] { (byte)128 };
+                aled = new Byte[] { 128 };
                 enableAlarmMessage.Name = "Enable Alarm Report";
             }
             else
             {
-                ceed = new Byte[] { (byte)0 };
+                aled = new Byte[] { 0 };
                 enableAlarmMessage.Name = "Disable Alarm Report";
             }
 
@@ -97,7 +97,7 @@ namespace Torrozo.Semi.Application.MessageServices
 
             structure[0].Add("ALED");
             structure[0]["ALED"].Format = SECsFormat.Binary;
-            structure[0]["ALED"].Value = ceed;
+            structure[0]["ALED"].Value = aled;
             // The ALID is left without a value; an empty ALID here is meant to apply the enable or
             // disable to every alarm.
             structure[0].Add("ALID");
@@ -114,14 +114,14 @@ namespace Torrozo.Semi.Application.MessageServices
         public SECsMessage EnableAlarmAcknowledge(byte ackc5)
         {
             // S5.F4 is a reply, so it never asks for one in return.
-            SECsMessage testMsg = CreateMessage(false, 5, 4);
-            testMsg.Name = "Enable/Disable Alarm";
+            SECsMessage message = CreateMessage(false, 5, 4);
+            message.Name = "Enable/Disable Alarm";
 
-            testMsg.DataItem.Add("ackc5");
-            testMsg.DataItem["ackc5"].Format = SECsFormat.Binary;
-            testMsg.DataItem["ackc5"].Value = new byte[] { ackc5 };
+            message.DataItem.Add("ackc5");
+            message.DataItem["ackc5"].Format = SECsFormat.Binary;
+            message.DataItem["ackc5"].Value = new byte[] { ackc5 };
 
-            return testMsg;
+            return message;
         }
 
         /// <summary>
@@ -141,15 +141,15 @@ namespace Torrozo.Semi.Application.MessageServices
                 throw new AlarmNotDefinedException("Requested alarm is not defined in the model! Thread is aborted");
             }
 
-            byte[] ceed;
+            byte[] aled;
             if (isToEnable)
             {
-                ceed = new Byte[] { (byte)128 };
+                aled = new Byte[] { 128 };
                 enableAlarmMessage.Name = "Enable Alarm Report";
             }
             else
             {
-                ceed = new Byte[] { (byte)0 };
+                aled = new Byte[] { 0 };
                 enableAlarmMessage.Name = "Disable Alarm Report";
             }
 
@@ -159,7 +159,7 @@ namespace Torrozo.Semi.Application.MessageServices
 
             structure[0].Add("ALED");
             structure[0]["ALED"].Format = SECsFormat.Binary;
-            structure[0]["ALED"].Value = ceed;
+            structure[0]["ALED"].Value = aled;
             structure[0].Add("ALID");
             structure[0]["ALID"].Format = (SECsFormat)EquipmentModel.SecsItemFormats.alid;
             // The id is assigned as its decimal string and then formatted by the configured ALID
@@ -177,9 +177,9 @@ namespace Torrozo.Semi.Application.MessageServices
         public SECsMessage ListAlarms()
         {
             // S5.F5 with an empty body asks for every alarm.
-            SECsMessage testMsg = CreateMessage(true, 5, 5);
-            testMsg.Name = "List All Alarms";
-            return testMsg;
+            SECsMessage message = CreateMessage(true, 5, 5);
+            message.Name = "List All Alarms";
+            return message;
         }
 
         /// <summary>
@@ -189,10 +189,10 @@ namespace Torrozo.Semi.Application.MessageServices
         /// <returns>Returns the SECs message structure</returns>
         public SECsMessage ListAlarmData(SECsDataItem alList)
         {
-            SECsMessage testMsg = CreateMessage(false, 5, 6);
-            testMsg.Name = "List Alarm Data (LAD)";
+            SECsMessage message = CreateMessage(false, 5, 6);
+            message.Name = "List Alarm Data (LAD)";
 
-            testMsg.DataItem.AddList();
+            message.DataItem.AddList();
             // An empty request list means the reply carries every alarm in the model.
             if (alList.Count == 0)
             {
@@ -201,13 +201,13 @@ namespace Torrozo.Semi.Application.MessageServices
                 {
                     ALID alarm = EquipmentModel.Alarms[i];
 
-                    testMsg.DataItem[0].AddList();
-                    testMsg.DataItem[0][i].Add("ALCD");
-                    testMsg.DataItem[0][i]["ALCD"].Format = SECsFormat.Binary;
+                    message.DataItem[0].AddList();
+                    message.DataItem[0][i].Add("ALCD");
+                    message.DataItem[0][i]["ALCD"].Format = SECsFormat.Binary;
                     // Convert.ToByte throws if a category does not fit in a byte.
-                    testMsg.DataItem[0][i]["ALCD"].Value = new byte[] { Convert.ToByte(alarm.category) };
-                    testMsg.DataItem[0][i].Add("ALID", alarm.id.ToString(), (SECsFormat)EquipmentModel.SecsItemFormats.alid);
-                    testMsg.DataItem[0][i].Add("ALTX", alarm.description, SECsFormat.Ascii);
+                    message.DataItem[0][i]["ALCD"].Value = new byte[] { Convert.ToByte(alarm.category) };
+                    message.DataItem[0][i].Add("ALID", alarm.id.ToString(), (SECsFormat)EquipmentModel.SecsItemFormats.alid);
+                    message.DataItem[0][i].Add("ALTX", alarm.description, SECsFormat.Ascii);
                 }
             }
             else
@@ -217,7 +217,7 @@ namespace Torrozo.Semi.Application.MessageServices
                 {
                     // One entry is added per requested id, even unknown ones, so index i in the
                     // reply stays aligned with index i in the request.
-                    testMsg.DataItem[0].AddList();
+                    message.DataItem[0].AddList();
 
                     // ToLong is called on each requested item; an item that cannot convert fails
                     // here.
@@ -225,26 +225,26 @@ namespace Torrozo.Semi.Application.MessageServices
                     ALID alarm = GetAlarmById(alarmId);
                     if (alarm != null)
                     {
-                        testMsg.DataItem[0][i].Add("ALCD");
-                        testMsg.DataItem[0][i]["ALCD"].Format = SECsFormat.Binary;
-                        testMsg.DataItem[0][i]["ALCD"].Value = new byte[] { Convert.ToByte(alarm.category) };
-                        testMsg.DataItem[0][i].Add("ALID", alarm.id.ToString(), (SECsFormat)EquipmentModel.SecsItemFormats.alid);
-                        testMsg.DataItem[0][i].Add("ALTX", alarm.description, SECsFormat.Ascii);
+                        message.DataItem[0][i].Add("ALCD");
+                        message.DataItem[0][i]["ALCD"].Format = SECsFormat.Binary;
+                        message.DataItem[0][i]["ALCD"].Value = new byte[] { Convert.ToByte(alarm.category) };
+                        message.DataItem[0][i].Add("ALID", alarm.id.ToString(), (SECsFormat)EquipmentModel.SecsItemFormats.alid);
+                        message.DataItem[0][i].Add("ALTX", alarm.description, SECsFormat.Ascii);
                     }
                     else
                     { //send the unregistered alm that host multi-send to us
                         // Unknown ids are echoed back with an empty ALCD and ALTX, so the host can
                         // still see which ids were not recognized.
-                        testMsg.DataItem[0][i].Add("ALCD");
-                        testMsg.DataItem[0][i]["ALCD"].Format = SECsFormat.Binary;
-                        testMsg.DataItem[0][i].Add("ALID", alarmId.ToString(), (SECsFormat)EquipmentModel.SecsItemFormats.alid);
-                        testMsg.DataItem[0][i].Add("ALTX");
-                        testMsg.DataItem[0][i]["ALTX"].Format = SECsFormat.Ascii;
+                        message.DataItem[0][i].Add("ALCD");
+                        message.DataItem[0][i]["ALCD"].Format = SECsFormat.Binary;
+                        message.DataItem[0][i].Add("ALID", alarmId.ToString(), (SECsFormat)EquipmentModel.SecsItemFormats.alid);
+                        message.DataItem[0][i].Add("ALTX");
+                        message.DataItem[0][i]["ALTX"].Format = SECsFormat.Ascii;
                     }
                 }
             }
 
-            return testMsg;
+            return message;
         }
 
         /// <summary>
@@ -262,10 +262,10 @@ namespace Torrozo.Semi.Application.MessageServices
                 throw new EmptyListException("alList is empty! To List all available alarms use ListAlarm() method instead");
             }
 
-            SECsMessage testMsg = CreateMessage(true, 5, 5);
-            testMsg.Name = "List Alarms";
+            SECsMessage message = CreateMessage(true, 5, 5);
+            message.Name = "List Alarms";
 
-            SECsDataItem structure = testMsg.DataItem;
+            SECsDataItem structure = message.DataItem;
             
             for (int i = 0; i < alList.Count; i++)
             {
@@ -284,7 +284,7 @@ namespace Torrozo.Semi.Application.MessageServices
                 structure[i].Value = alarmId;
             }
 
-            return testMsg;
+            return message;
         }
 
         /// <summary>
@@ -293,9 +293,9 @@ namespace Torrozo.Semi.Application.MessageServices
         /// <returns>Returns the SECs message structure</returns>
         public SECsMessage ListEnabledAlarms()
         {
-            SECsMessage testMsg = CreateMessage(true, 5, 7);
-            testMsg.Name = "List All Enabled Alarms";
-            return testMsg;
+            SECsMessage message = CreateMessage(true, 5, 7);
+            message.Name = "List All Enabled Alarms";
+            return message;
         }
 
         /// <summary>
@@ -305,39 +305,39 @@ namespace Torrozo.Semi.Application.MessageServices
         /// <returns>Returns the SECs message structure</returns>
         public SECsMessage ListEnabledAlarmsData(SECsDataItem alList)
         {
-            SECsMessage testMsg = CreateMessage(false, 5, 8);
-            testMsg.Name = "List Enabled Alarm Data (LEAD)";
+            SECsMessage message = CreateMessage(false, 5, 8);
+            message.Name = "List Enabled Alarm Data (LEAD)";
 
-            testMsg.DataItem.AddList();
+            message.DataItem.AddList();
             // Each id in alList produces exactly one entry, in the same order; an empty alList
             // gives an empty list.
             for (int i = 0; i < alList.Count; i++)
             {
-                testMsg.DataItem[0].AddList();
+                message.DataItem[0].AddList();
 
                 long alarmId = alList[i].ToLong();
                 ALID alarm = GetAlarmById(alarmId);
                 //if alarm found, then send the alarm data
                 if (alarm != null)
                 {
-                    testMsg.DataItem[0][i].Add("ALCD");
-                    testMsg.DataItem[0][i]["ALCD"].Format = SECsFormat.Binary;
-                    testMsg.DataItem[0][i]["ALCD"].Value = new byte[] { Convert.ToByte(alarm.category) };
-                    testMsg.DataItem[0][i].Add("ALID", alarm.id.ToString(), (SECsFormat)EquipmentModel.SecsItemFormats.alid);
-                    testMsg.DataItem[0][i].Add("ALTX", alarm.description, SECsFormat.Ascii);
+                    message.DataItem[0][i].Add("ALCD");
+                    message.DataItem[0][i]["ALCD"].Format = SECsFormat.Binary;
+                    message.DataItem[0][i]["ALCD"].Value = new byte[] { Convert.ToByte(alarm.category) };
+                    message.DataItem[0][i].Add("ALID", alarm.id.ToString(), (SECsFormat)EquipmentModel.SecsItemFormats.alid);
+                    message.DataItem[0][i].Add("ALTX", alarm.description, SECsFormat.Ascii);
                 }
                 else
                 { //send the unregistered alm that host multi-send to us
                     // As in ListAlarmData, an unknown id keeps its slot with an empty ALCD and
                     // ALTX.
-                    testMsg.DataItem[0][i].Add("ALCD");
-                    testMsg.DataItem[0][i]["ALCD"].Format = SECsFormat.Binary;
-                    testMsg.DataItem[0][i].Add("ALID", alarmId.ToString(), (SECsFormat)EquipmentModel.SecsItemFormats.alid);
-                    testMsg.DataItem[0][i].Add("ALTX");
-                    testMsg.DataItem[0][i]["ALTX"].Format = SECsFormat.Ascii;
+                    message.DataItem[0][i].Add("ALCD");
+                    message.DataItem[0][i]["ALCD"].Format = SECsFormat.Binary;
+                    message.DataItem[0][i].Add("ALID", alarmId.ToString(), (SECsFormat)EquipmentModel.SecsItemFormats.alid);
+                    message.DataItem[0][i].Add("ALTX");
+                    message.DataItem[0][i]["ALTX"].Format = SECsFormat.Ascii;
                 }
             }
-            return testMsg;
+            return message;
         }
 
         /// <summary>
