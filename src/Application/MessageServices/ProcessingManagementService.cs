@@ -94,13 +94,13 @@ namespace Torrozo.Semi.Application.MessageServices
 
             for (int i = 0; i < prJobObject.Recipe.RcpParameters.Count; i++)
             {
-                RCPParameter parameters = prJobObject.Recipe.RcpParameters[i];
+                RCPParameter parameter = prJobObject.Recipe.RcpParameters[i];
                 // One two-item list is appended on each pass, so index i always points at the list
                 // just added.
                 msg[0]["LnRecipes"]["Ln"].AddList();
-                msg[0]["LnRecipes"]["Ln"][i].Add("RCPPARNM", parameters.RcpParName, SECsFormat.Ascii);
+                msg[0]["LnRecipes"]["Ln"][i].Add("RCPPARNM", parameter.RcpParName, SECsFormat.Ascii);
                 // The value format comes from each parameter, so one recipe can mix value types.
-                msg[0]["LnRecipes"]["Ln"][i].Add("RCPPARVAL", parameters.RcpParValue, parameters.RcpParFormat);
+                msg[0]["LnRecipes"]["Ln"][i].Add("RCPPARVAL", parameter.RcpParValue, parameter.RcpParFormat);
             }
 
             msg[0].Add("PRPROCESSSTART", prJobObject.ProcessStart, SECsFormat.Boolean);
@@ -136,12 +136,12 @@ namespace Torrozo.Semi.Application.MessageServices
 
             for (int i = 0; i < prJobCmdObject.Parameters.Count; i++)
             {
-                PRCommandParameter parameters = prJobCmdObject.Parameters[i];
+                PRCommandParameter parameter = prJobCmdObject.Parameters[i];
 
                 //Add a new List for each parameters
                 msg[0][3].AddList();
-                msg[0][3][i].Add("CPNAME", parameters.Name, (SECsFormat)EquipmentModel.SecsItemFormats.cpname);
-                msg[0][3][i].Add("CPVAL", parameters.Value, parameters.Format);
+                msg[0][3][i].Add("CPNAME", parameter.Name, (SECsFormat)EquipmentModel.SecsItemFormats.cpname);
+                msg[0][3][i].Add("CPVAL", parameter.Value, parameter.Format);
             }
             
             return sxfy_m;
@@ -269,10 +269,10 @@ namespace Torrozo.Semi.Application.MessageServices
             for (int i = 0; i < prJobObject.Recipe.RcpParameters.Count; i++)
             {
                 //[RCPPARNM] & [RCPPARVAL]
-                RCPParameter parameters = prJobObject.Recipe.RcpParameters[i];
+                RCPParameter parameter = prJobObject.Recipe.RcpParameters[i];
                 msg[0]["LnRecipes"]["Ln"].AddList();
-                msg[0]["LnRecipes"]["Ln"][i].Add("RCPPARNM", parameters.RcpParName, SECsFormat.Ascii);
-                msg[0]["LnRecipes"]["Ln"][i].Add("RCPPARVAL", parameters.RcpParValue, parameters.RcpParFormat);
+                msg[0]["LnRecipes"]["Ln"][i].Add("RCPPARNM", parameter.RcpParName, SECsFormat.Ascii);
+                msg[0]["LnRecipes"]["Ln"][i].Add("RCPPARVAL", parameter.RcpParValue, parameter.RcpParFormat);
             }
 
             //[PRPROCESSSTART]
