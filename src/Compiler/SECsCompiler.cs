@@ -1780,7 +1780,7 @@ namespace Torrozo.Semi.Compiler
       /// </summary>
       private void GetMessageHeader(SECsMessage message, ref System.Collections.ArrayList outputList, ref int totalLength)
       {
-         byte[] itemHeaderFormat1 = null;
+         byte[] itemHeaderFormat = null;
          byte[] itemHeaderLength = null;
          byte[] itemData = null;
          string itemDataString = "";
@@ -1796,16 +1796,16 @@ namespace Torrozo.Semi.Compiler
                // or three length bytes, followed by the child count in that many bytes, high first.
                int countBytes = item[i].Count > 65535 ? 3 : item[i].Count > 255 ? 2 : 1;
                byte[] list = { (byte)countBytes };
-               itemHeaderFormat1 = list;
+               itemHeaderFormat = list;
 
                byte[] l = new byte[countBytes];
                Array.Copy(reverse(BitConverter.GetBytes(item[i].Count)), 4 - countBytes, l, 0, countBytes);
                itemHeaderLength = l;
 
-               outputList.Add(itemHeaderFormat1);
+               outputList.Add(itemHeaderFormat);
                outputList.Add(itemHeaderLength);
 
-               totalLength = totalLength + itemHeaderFormat1.Length + itemHeaderLength.Length;
+               totalLength = totalLength + itemHeaderFormat.Length + itemHeaderLength.Length;
 
                smlLogger.WriteLine("<L[" + item[i].Count.ToString() + "]");
                SECsTracer.WriteLine("<L[" + item[i].Count.ToString() + "]");
@@ -1843,7 +1843,7 @@ namespace Torrozo.Semi.Compiler
                   }
                   //End Convert
 
-                  ConvertOutValue(item[i], ref itemHeaderFormat1, ref itemHeaderLength, ref itemData, ref itemDataString);
+                  ConvertOutValue(item[i], ref itemHeaderFormat, ref itemHeaderLength, ref itemData, ref itemDataString);
 
                   if (item[i].Format == SECsFormat.Ascii)
                   {
@@ -1905,11 +1905,11 @@ namespace Torrozo.Semi.Compiler
                         SECsTracer.WriteLine("<" + GetFormatString(item[i].Format) + "[0] '*null*'>");
                      }
                   }
-                  outputList.Add(itemHeaderFormat1);
+                  outputList.Add(itemHeaderFormat);
                   outputList.Add(itemHeaderLength);
                   outputList.Add(itemData);
 
-                  totalLength = totalLength + itemData.Length + (itemHeaderLength.Length + itemHeaderFormat1.Length);
+                  totalLength = totalLength + itemData.Length + (itemHeaderLength.Length + itemHeaderFormat.Length);
 
                }
                catch (InvalidCastException e)
@@ -1945,7 +1945,7 @@ namespace Torrozo.Semi.Compiler
       /// </summary>
       private void GetMessageData(SECsDataItem item, ref System.Collections.ArrayList outputList, ref int totalLength)
       {
-         byte[] itemHeaderFormat1 = null;
+         byte[] itemHeaderFormat = null;
          byte[] itemHeaderLength = null;
          byte[] itemData = null;
          string itemDataString = "";
@@ -1957,16 +1957,16 @@ namespace Torrozo.Semi.Compiler
             {
                int countBytes = item[i].Count > 65535 ? 3 : item[i].Count > 255 ? 2 : 1;
                byte[] list = { (byte)countBytes };
-               itemHeaderFormat1 = list;
+               itemHeaderFormat = list;
 
                byte[] l = new byte[countBytes];
                Array.Copy(reverse(BitConverter.GetBytes(item[i].Count)), 4 - countBytes, l, 0, countBytes);
                itemHeaderLength = l;
 
-               outputList.Add(itemHeaderFormat1);
+               outputList.Add(itemHeaderFormat);
                outputList.Add(itemHeaderLength);
 
-               totalLength = totalLength + itemHeaderFormat1.Length + itemHeaderLength.Length;
+               totalLength = totalLength + itemHeaderFormat.Length + itemHeaderLength.Length;
 
                smlLogger.WriteLine("<L[" + item[i].Count.ToString() + "]");
                SECsTracer.WriteLine("<L[" + item[i].Count.ToString() + "]");
@@ -2004,9 +2004,9 @@ namespace Torrozo.Semi.Compiler
                   //End Convert
 
 
-                  ConvertOutValue((SECsDataItem)item[i], ref itemHeaderFormat1, ref itemHeaderLength, ref itemData, ref itemDataString);
+                  ConvertOutValue((SECsDataItem)item[i], ref itemHeaderFormat, ref itemHeaderLength, ref itemData, ref itemDataString);
 
-                  outputList.Add(itemHeaderFormat1);
+                  outputList.Add(itemHeaderFormat);
                   outputList.Add(itemHeaderLength);
                   outputList.Add(itemData);
 
@@ -2015,7 +2015,7 @@ namespace Torrozo.Semi.Compiler
                      smlLogger.WriteLine("<" + GetFormatString(item[i].Format) + "[0] *null*>");
                      SECsTracer.WriteLine("<" + GetFormatString(item[i].Format) + "[0] *null*>");
 
-                     totalLength = totalLength + itemHeaderLength.Length + itemHeaderFormat1.Length;
+                     totalLength = totalLength + itemHeaderLength.Length + itemHeaderFormat.Length;
 
                   }
                   else
@@ -2056,7 +2056,7 @@ namespace Torrozo.Semi.Compiler
                         }
                      }
 
-                     totalLength = totalLength + itemData.Length + (itemHeaderLength.Length + itemHeaderFormat1.Length);
+                     totalLength = totalLength + itemData.Length + (itemHeaderLength.Length + itemHeaderFormat.Length);
 
                   }
                }
