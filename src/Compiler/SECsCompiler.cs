@@ -1332,20 +1332,20 @@ namespace Torrozo.Semi.Compiler
                if (dataBytes.Length == 1)
                {
                   dataBytes = reverse(dataBytes);
-                  byte temp = dataBytes[0];
-                  int temp2 = 0;
+                  byte rawByte = dataBytes[0];
+                  int signedValue = 0;
                   // Reinterprets the byte as signed. For example, 0xFF gives 255 - 256 = -1.
-                  if (temp > 127)
+                  if (rawByte > 127)
                   {
-                     temp2 = temp - 256;
+                     signedValue = rawByte - 256;
                   }
                   else
                   {
-                     temp2 = temp;
+                     signedValue = rawByte;
                   }
-                  str.Append(temp2);
+                  str.Append(signedValue);
                   results[0] = str;
-                  results[1] = temp2;
+                  results[1] = signedValue;
                }
                else
                {
@@ -1402,11 +1402,11 @@ namespace Torrozo.Semi.Compiler
                if (dataBytes.Length == 1)
                {
                   dataBytes = reverse(dataBytes);
-                  byte temp = dataBytes[0];
-                  uint temp2 = temp;
-                  str.Append(temp2);
+                  byte rawByte = dataBytes[0];
+                  uint unsignedValue = rawByte;
+                  str.Append(unsignedValue);
                   results[0] = str;
-                  results[1] = temp2;
+                  results[1] = unsignedValue;
                }
                else
                {
@@ -1516,18 +1516,18 @@ namespace Torrozo.Semi.Compiler
                if (arrayInt == null)
                   arrayInt = new int[(dataBytes.Length / longSize)];
 
-               byte temp = workBytes[0];
-               int temp2 = 0;
-               if (temp > 127)
+               byte rawByte = workBytes[0];
+               int signedValue = 0;
+               if (rawByte > 127)
                {
-                  temp2 = temp - 256;
+                  signedValue = rawByte - 256;
                }
                else
                {
-                  temp2 = temp;
+                  signedValue = rawByte;
                }
-               str.Append(temp2);
-               arrayInt[(int)j] = temp2;
+               str.Append(signedValue);
+               arrayInt[(int)j] = signedValue;
                results[1] = arrayInt;
             }
 
@@ -1602,10 +1602,10 @@ namespace Torrozo.Semi.Compiler
                if (arrayByte == null)
                   arrayByte = new uint[(dataBytes.Length / longSize)];
 
-               byte temp = workBytes[0];
-               uint temp2 = temp;
-               str.Append(temp2);
-               arrayByte[(int)j] = temp2;
+               byte rawByte = workBytes[0];
+               uint unsignedValue = rawByte;
+               str.Append(unsignedValue);
+               arrayByte[(int)j] = unsignedValue;
                results[1] = arrayByte;
             }
 
