@@ -2145,30 +2145,28 @@ namespace Torrozo.Semi.Compiler
                }
 
                CheckRemaining(messageBytes, bodyCursor, byteCount);
-               byte[] temp = new byte[byteCount];
-               Array.Copy(messageBytes, bodyCursor, temp, 0, byteCount);
+               byte[] lengthBytes = new byte[byteCount];
+               Array.Copy(messageBytes, bodyCursor, lengthBytes, 0, byteCount);
 
-               temp = reverse(temp);
+               lengthBytes = reverse(lengthBytes);
 
-               if (temp.Length == 1)
+               if (lengthBytes.Length == 1)
                {
-                  len = (long)temp[0];
+                  len = lengthBytes[0];
                }
-               else if (temp.Length == 2)
+               else if (lengthBytes.Length == 2)
                {
                   // Two length bytes: after reversing they are little-endian, so for example wire
                   // 01 2C gives 300.
-                  object temp2 = BitConverter.ToUInt16(temp, 0);
-                  len = Convert.ToInt64(temp2);
+                  len = BitConverter.ToUInt16(lengthBytes, 0);
                }
-               else if (temp.Length == 3)
+               else if (lengthBytes.Length == 3)
                {
                   // Three length bytes are padded with a zero high byte so that ToInt32 can read
                   // them. For example, wire 01 00 00 is reversed to 00 00 01, padded to 00 00 01
                   // 00, and read as 65536.
-                  byte[] temp3 = new byte[] { temp[0], temp[1], temp[2], 0 };
-                  object length = BitConverter.ToInt32(temp3, 0);
-                  len = Convert.ToInt64(length);
+                  byte[] paddedLength = new byte[] { lengthBytes[0], lengthBytes[1], lengthBytes[2], 0 };
+                  len = BitConverter.ToInt32(paddedLength, 0);
                }
 
                bodyCursor = bodyCursor + byteCount;
@@ -2325,27 +2323,25 @@ namespace Torrozo.Semi.Compiler
                bodyCursor = bodyCursor + 1;
 
                CheckRemaining(messageBytes, bodyCursor, byteCount);
-               byte[] temp = new byte[byteCount];
-               Array.Copy(messageBytes, bodyCursor, temp, 0, byteCount);
-               temp = reverse(temp);
+               byte[] lengthBytes = new byte[byteCount];
+               Array.Copy(messageBytes, bodyCursor, lengthBytes, 0, byteCount);
+               lengthBytes = reverse(lengthBytes);
 
-               if (temp.Length == 1)
+               if (lengthBytes.Length == 1)
                {
-                  len = (long)temp[0];
+                  len = lengthBytes[0];
                }
-               else if (temp.Length == 2)
+               else if (lengthBytes.Length == 2)
                {
                   // This is the same two-byte length as in the top-level parser, padded to four
                   // bytes for ToInt32. For example, wire 01 2C is read as 300.
-                  byte[] temp3 = new byte[] { temp[0], temp[1], 0, 0 };
-                  object length = System.BitConverter.ToInt32(temp3, 0);
-                  len = Convert.ToInt64(length);
+                  byte[] paddedLength = new byte[] { lengthBytes[0], lengthBytes[1], 0, 0 };
+                  len = System.BitConverter.ToInt32(paddedLength, 0);
                }
-               else if (temp.Length == 3)
+               else if (lengthBytes.Length == 3)
                {
-                  byte[] temp3 = new byte[] { temp[0], temp[1], temp[2], 0 };
-                  object length = BitConverter.ToInt32(temp3, 0);
-                  len = Convert.ToInt64(length);
+                  byte[] paddedLength = new byte[] { lengthBytes[0], lengthBytes[1], lengthBytes[2], 0 };
+                  len = BitConverter.ToInt32(paddedLength, 0);
                }
 
                bodyCursor = bodyCursor + byteCount;
