@@ -202,7 +202,7 @@ namespace Torrozo.Semi.Compiler
       public SECsConnectionMode ConnectionMode
       {
          get { return mode; }
-         set { mode = value; ; }
+         set { mode = value; }
       }
 
       public SECsHSMS HSMS
@@ -552,9 +552,7 @@ namespace Torrozo.Semi.Compiler
                aBytes = bFormat;
                if (dataItem.Value != null)
                {
-                  byte[] tempCopy = (byte[])dataItem.Value;
-                  bData = new byte[tempCopy.Length];
-                  bData = tempCopy;
+                  bData = (byte[])dataItem.Value;
 
                }
                else
@@ -585,7 +583,7 @@ namespace Torrozo.Semi.Compiler
                               tempString.Append(" ");
 
                            tempString.Append(m.ToString());
-                           bLength = System.BitConverter.GetBytes(Convert.ToBoolean(m));
+                           bLength = System.BitConverter.GetBytes(m);
                            // A one-byte array reversed is unchanged, so only its first byte is
                            // copied in.
                            bLength = reverse(bLength);
@@ -641,7 +639,7 @@ namespace Torrozo.Semi.Compiler
                               // Each element is converted, reversed to big-endian and copied at
                               // its own offset. The offset advances by the element size, so with
                               // three floats the elements sit at offsets 0, 4 and 8.
-                              bLength = System.BitConverter.GetBytes(Convert.ToSingle(m));
+                              bLength = System.BitConverter.GetBytes(m);
                               bLength = reverse(bLength);
 
                               Array.Copy(bLength, 0, bData, bdOffset, 4);
@@ -689,7 +687,7 @@ namespace Torrozo.Semi.Compiler
                                  tempString.Append(" ");
 
                               tempString.Append(m);
-                              bLength = System.BitConverter.GetBytes(Convert.ToDouble(m));
+                              bLength = System.BitConverter.GetBytes(m);
                               bLength = reverse(bLength);
 
                               Array.Copy(bLength, 0, bData, bdOffset, 8);
@@ -791,7 +789,7 @@ namespace Torrozo.Semi.Compiler
                                  tempString.Append(" ");
 
                               tempString.Append(m);
-                              bLength = System.BitConverter.GetBytes(Convert.ToInt16(m));
+                              bLength = System.BitConverter.GetBytes(m);
                               bLength = reverse(bLength);
 
                               Array.Copy(bLength, 0, bData, bdOffset, 2);
@@ -839,7 +837,7 @@ namespace Torrozo.Semi.Compiler
                                  tempString.Append(" ");
 
                               tempString.Append(m);
-                              bLength = System.BitConverter.GetBytes(Convert.ToInt32(m));
+                              bLength = System.BitConverter.GetBytes(m);
                               bLength = reverse(bLength);
 
                               Array.Copy(bLength, 0, bData, bdOffset, 4);
@@ -887,7 +885,7 @@ namespace Torrozo.Semi.Compiler
                                  tempString.Append(" ");
 
                               tempString.Append(m);
-                              bLength = System.BitConverter.GetBytes(Convert.ToInt64(m));
+                              bLength = System.BitConverter.GetBytes(m);
                               bLength = reverse(bLength);
 
                               Array.Copy(bLength, 0, bData, bdOffset, 8);
@@ -991,7 +989,7 @@ namespace Torrozo.Semi.Compiler
                                  tempString.Append(" ");
 
                               tempString.Append(m);
-                              bLength = System.BitConverter.GetBytes(Convert.ToUInt16(m));
+                              bLength = System.BitConverter.GetBytes(m);
                               bLength = reverse(bLength);
 
                               Array.Copy(bLength, 0, bData, bdOffset, 2);
@@ -1039,7 +1037,7 @@ namespace Torrozo.Semi.Compiler
                                  tempString.Append(" ");
 
                               tempString.Append(m);
-                              bLength = System.BitConverter.GetBytes(Convert.ToUInt32(m));
+                              bLength = System.BitConverter.GetBytes(m);
                               bLength = reverse(bLength);
 
                               Array.Copy(bLength, 0, bData, bdOffset, 4);
@@ -1087,7 +1085,7 @@ namespace Torrozo.Semi.Compiler
                                  tempString.Append(" ");
 
                               tempString.Append(m);
-                              bLength = System.BitConverter.GetBytes(Convert.ToUInt64(m));
+                              bLength = System.BitConverter.GetBytes(m);
                               bLength = reverse(bLength);
 
                               Array.Copy(bLength, 0, bData, bdOffset, 8);
@@ -1744,7 +1742,7 @@ namespace Torrozo.Semi.Compiler
 
             default:
                format = SECsFormat.UNRECOGNIZE_FORMAT;
-               logger.WriteLine("Unrecognize format: " + bitsForFormat.ToString());
+               logger.WriteLine("Unrecognize format: " + bitsForFormat);
                return format;
          }
       }
@@ -1836,9 +1834,7 @@ namespace Torrozo.Semi.Compiler
                      TypeCode code = Convert.GetTypeCode(item[i].Value);
                      if (code == TypeCode.Byte)
                      {
-                        byte[] temp = new byte[] { (byte)item[i].Value };
-                        byte[] temp2 = (byte[])temp;
-                        item[i].Value = temp2;
+                        item[i].Value = new byte[] { (byte)item[i].Value };
                      }
                   }
                   //End Convert
@@ -1996,15 +1992,13 @@ namespace Torrozo.Semi.Compiler
                      TypeCode code = Convert.GetTypeCode(item[i].Value);
                      if (code == TypeCode.Byte)
                      {
-                        byte[] temp = new byte[] { (byte)item[i].Value };
-                        byte[] temp2 = (byte[])temp;
-                        item[i].Value = temp2;
+                        item[i].Value = new byte[] { (byte)item[i].Value };
                      }
                   }
                   //End Convert
 
 
-                  ConvertOutValue((SECsDataItem)item[i], ref itemHeaderFormat, ref itemHeaderLength, ref itemData, ref itemDataString);
+                  ConvertOutValue(item[i], ref itemHeaderFormat, ref itemHeaderLength, ref itemData, ref itemDataString);
 
                   outputList.Add(itemHeaderFormat);
                   outputList.Add(itemHeaderLength);
@@ -2123,7 +2117,7 @@ namespace Torrozo.Semi.Compiler
                SECsDataItem item = message.DataItem;
                item.Add();
                item[item.Count - 1].Format = format;
-               SECsDataItem dataItem = (SECsDataItem)item[item.Count - 1];
+               SECsDataItem dataItem = item[item.Count - 1];
                // The recursion advances bodyCursor past every child and leaves operand equal to
                // the number of children it consumed.
                GetPrimaryRawData(dataItem, messageBytes, ref bodyCursor, ref operand, ref len);
@@ -2139,8 +2133,8 @@ namespace Torrozo.Semi.Compiler
                {
                   // Parsing stops at an unknown format. Items decoded before it stay in the
                   // message, and the partly filled message is still dispatched by ProcessInStream.
-                  SECsTracer.Warning("Unrecognized format [" + ((byte)body).ToString() + "] sent by equipment in the primary message! Thread is aborted");
-                  On_Error(new SECsErrorEventArgs("Unrecognized format [" + ((byte)body).ToString() + "] sent by equipment in the primary message! Thread is aborted"));
+                  SECsTracer.Warning("Unrecognized format [" + body.ToString() + "] sent by equipment in the primary message! Thread is aborted");
+                  On_Error(new SECsErrorEventArgs("Unrecognized format [" + body.ToString() + "] sent by equipment in the primary message! Thread is aborted"));
                   return;
                }
 
@@ -2194,8 +2188,7 @@ namespace Torrozo.Semi.Compiler
                   // turn a Byte back into byte[1] before calling ConvertOutValue.
                   if (valueRaw.Length == 1)
                   {
-                     byte byteTemp = valueRaw[0];
-                     item.Value = byteTemp;
+                     item.Value = valueRaw[0];
                   }
                   else
                   {
@@ -2300,7 +2293,7 @@ namespace Torrozo.Semi.Compiler
 
                item.Add();
                item[item.Count - 1].Format = format;
-               SECsDataItem dataItem = (SECsDataItem)item[item.Count - 1];
+               SECsDataItem dataItem = item[item.Count - 1];
                GetPrimaryRawData(dataItem, messageBytes, ref bodyCursor, ref subOperand, ref len);
 
                smlLogger.Unindent();
@@ -2315,7 +2308,7 @@ namespace Torrozo.Semi.Compiler
 
                if (format == SECsFormat.UNRECOGNIZE_FORMAT)
                {
-                  On_Error(new SECsErrorEventArgs("Unrecognized format [" + ((byte)body).ToString() + "] sent by equipment in the primary message! Thread is aborted"));
+                  On_Error(new SECsErrorEventArgs("Unrecognized format [" + body.ToString() + "] sent by equipment in the primary message! Thread is aborted"));
                   return;
                }
 
@@ -2365,8 +2358,7 @@ namespace Torrozo.Semi.Compiler
                {
                   if (valueRaw.Length == 1)
                   {
-                     byte byteTemp = valueRaw[0];
-                     dataItem.Value = byteTemp;
+                     dataItem.Value = valueRaw[0];
                   }
                   else
                   {
@@ -2680,14 +2672,14 @@ namespace Torrozo.Semi.Compiler
          header[3] = (byte)transaction.Secondary.Function;
 
          // Header byte 4 is never assigned, so it stays 0 from array allocation. Byte 5 is also 0.
-         header[5] = (byte)0;
+         header[5] = 0;
 
          SECsMessage primary = (SECsMessage)primaryMessage[transaction.Id];
          if (primary == null)
          {
             SECsTracer.Verbose("*** primaryMessage=NULL ****");
-            header[6] = (byte)0;
-            header[7] = (byte)0;
+            header[6] = 0;
+            header[7] = 0;
          }
          else
          {
@@ -2807,7 +2799,7 @@ namespace Torrozo.Semi.Compiler
 
          header[3] = (byte)transaction.Primary.Function;
 
-         header[5] = (byte)0;
+         header[5] = 0;
          // All four id bytes are written big-endian into header bytes 6-9.
          header[6] = transactionId[0];
          header[7] = transactionId[1];
