@@ -1217,30 +1217,27 @@ namespace Torrozo.Semi.Compiler
       /// <summary>
       /// Reads the stream and function from a 10-byte SECS header. Byte 2 holds the stream, with
       /// its top bit (BitArray index 7) as the reply-expected flag, and byte 3 holds the function.
-      /// The caller passes its stream, function and need variables into byteCount, operand and
-      /// extended, so those parameter names do not describe what they receive. For example, byte 2
-      /// = 0x81 gives extended = true and a stream of 0x81 - 128 = 1.
+      /// For example, byte 2 = 0x81 gives needReply = true and a stream of 0x81 - 128 = 1.
       /// </summary>
-      private void GetFormat(byte[] formatByte, ref int byteCount, ref int operand, ref bool extended)
+      private void GetStreamFunction(byte[] header, ref int stream, ref int function, ref bool needReply)
       {
-         byte[] temp = new byte[] { formatByte[2] };
+         byte[] temp = new byte[] { header[2] };
 
          System.Collections.BitArray ba = new System.Collections.BitArray(temp);
-         extended = ba[7];
+         needReply = ba[7];
 
-         if (extended)
+         if (needReply)
          {
             // The flag bit is removed by subtracting 128, so only the low seven bits remain as the
             // stream number.
-            int i = formatByte[2] - 128;
-            byteCount = i;
+            stream = header[2] - 128;
          }
          else
          {
-            byteCount = formatByte[2];
+            stream = header[2];
          }
 
-         operand = formatByte[3];
+         function = header[3];
       }
    
       /// <summary>
@@ -2504,19 +2501,19 @@ namespace Torrozo.Semi.Compiler
       {
          int stream = 0;
          int function = 0;
-         bool need = false;
+         bool needReply = false;
          bool isPrimary = false;
 
          SECsTransaction transaction = null;
          SECsMessage secsMessage = null;
 
-         GetFormat(message.Header, ref stream, ref function, ref need);
+         GetStreamFunction(message.Header, ref stream, ref function, ref needReply);
 
          //Validate Device ID
          if (!ValidateDeviceId(message.Header))
             return;
 
-         GetRawHeader(DIRECTION_INCOMING, stream, function, message.TransactionID, need);
+         GetRawHeader(DIRECTION_INCOMING, stream, function, message.TransactionID, needReply);
 
          //Primary Message
          if ((function % 2) > 0)
@@ -2547,7 +2544,7 @@ namespace Torrozo.Semi.Compiler
          }
 
          transaction.Id = message.TransactionID;
-         transaction.NeedReply = need;
+         transaction.NeedReply = needReply;
 
          try
          {
@@ -2789,7 +2786,7 @@ namespace Torrozo.Semi.Compiler
          if (transaction.NeedReply)
          {
             // Adding 128 sets the top bit of the stream byte, which is the reply-expected flag
-            // that GetFormat reads. Streams above 127 would overflow the byte.
+            // that GetStreamFunction reads. Streams above 127 would overflow the byte.
             header[2] = (byte)(transaction.Primary.Stream + 128);
          }
          else
