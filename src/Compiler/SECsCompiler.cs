@@ -1467,12 +1467,12 @@ namespace Torrozo.Semi.Compiler
       }
 
       /// <summary>
-      /// Splits a big-endian payload into elements of longSize bytes each and sets the isArray slot
-      /// to true. If the length is not a multiple of longSize, Array.Copy throws ArgumentException
+      /// Splits a big-endian payload into elements of elementSize bytes each and sets the isArray slot
+      /// to true. If the length is not a multiple of elementSize, Array.Copy throws ArgumentException
       /// on the last partial element, and ProcessInStream reports it as illegal data. For example,
       /// 12 bytes of I4 gives 3 ints.
       /// </summary>
-      private object[] GetMultipleValues(SECsFormat format, byte[] dataBytes, long longSize)
+      private object[] GetMultipleValues(SECsFormat format, byte[] dataBytes, long elementSize)
       {
          long i = 0;
          long j = 0;
@@ -1501,15 +1501,15 @@ namespace Torrozo.Semi.Compiler
             if (str.Length != 0)
                str.Append(" ");
 
-            byte[] workBytes = new byte[longSize];
-            Array.Copy(dataBytes, i, workBytes, 0, longSize);
+            byte[] workBytes = new byte[elementSize];
+            Array.Copy(dataBytes, i, workBytes, 0, elementSize);
 
             workBytes = reverse(workBytes);
 
             if (format == SECsFormat.I1)
             {
                if (arrayInt == null)
-                  arrayInt = new int[(dataBytes.Length / longSize)];
+                  arrayInt = new int[(dataBytes.Length / elementSize)];
 
                byte rawByte = workBytes[0];
                int signedValue = 0;
@@ -1529,7 +1529,7 @@ namespace Torrozo.Semi.Compiler
             else if (format == SECsFormat.I2)
             {
                if (arrayShort == null)
-                  arrayShort = new short[(dataBytes.Length / longSize)];
+                  arrayShort = new short[(dataBytes.Length / elementSize)];
 
                object value = System.BitConverter.ToInt16(workBytes, 0);
                str.Append(value);
@@ -1540,7 +1540,7 @@ namespace Torrozo.Semi.Compiler
             else if (format == SECsFormat.I4)
             {
                if (arrayInt4 == null)
-                  arrayInt4 = new int[(dataBytes.Length / longSize)];
+                  arrayInt4 = new int[(dataBytes.Length / elementSize)];
 
                object value = System.BitConverter.ToInt32(workBytes, 0);
                str.Append(value);
@@ -1551,7 +1551,7 @@ namespace Torrozo.Semi.Compiler
             else if (format == SECsFormat.I8)
             {
                if (arrayLong == null)
-                  arrayLong = new long[(dataBytes.Length / longSize)];
+                  arrayLong = new long[(dataBytes.Length / elementSize)];
 
                object value = System.BitConverter.ToInt64(workBytes, 0);
                str.Append(value);
@@ -1562,7 +1562,7 @@ namespace Torrozo.Semi.Compiler
             else if (format == SECsFormat.F4)
             {
                if (arraySingle == null)
-                  arraySingle = new float[(dataBytes.Length / longSize)];
+                  arraySingle = new float[(dataBytes.Length / elementSize)];
 
                object value = System.BitConverter.ToSingle(workBytes, 0);
                str.Append(value);
@@ -1573,7 +1573,7 @@ namespace Torrozo.Semi.Compiler
             else if (format == SECsFormat.F8)
             {
                if (arrayDouble == null)
-                  arrayDouble = new double[(dataBytes.Length / longSize)];
+                  arrayDouble = new double[(dataBytes.Length / elementSize)];
 
                object value = System.BitConverter.ToDouble(workBytes, 0);
                str.Append(value);
@@ -1584,7 +1584,7 @@ namespace Torrozo.Semi.Compiler
             else if (format == SECsFormat.Boolean)
             {
                if (arrayBool == null)
-                  arrayBool = new bool[(dataBytes.Length / longSize)];
+                  arrayBool = new bool[(dataBytes.Length / elementSize)];
 
                object value = System.BitConverter.ToBoolean(workBytes, 0);
                str.Append(value);
@@ -1595,7 +1595,7 @@ namespace Torrozo.Semi.Compiler
             else if (format == SECsFormat.U1)
             {
                if (arrayByte == null)
-                  arrayByte = new uint[(dataBytes.Length / longSize)];
+                  arrayByte = new uint[(dataBytes.Length / elementSize)];
 
                byte rawByte = workBytes[0];
                uint unsignedValue = rawByte;
@@ -1607,7 +1607,7 @@ namespace Torrozo.Semi.Compiler
             else if (format == SECsFormat.U2)
             {
                if (arrayUshort == null)
-                  arrayUshort = new ushort[(dataBytes.Length / longSize)];
+                  arrayUshort = new ushort[(dataBytes.Length / elementSize)];
 
                object value = System.BitConverter.ToUInt16(workBytes, 0);
                str.Append(value);
@@ -1618,7 +1618,7 @@ namespace Torrozo.Semi.Compiler
             else if (format == SECsFormat.U4)
             {
                if (arrayUint == null)
-                  arrayUint = new uint[(dataBytes.Length / longSize)];
+                  arrayUint = new uint[(dataBytes.Length / elementSize)];
 
                object value = System.BitConverter.ToUInt32(workBytes, 0);
                str.Append(value);
@@ -1629,7 +1629,7 @@ namespace Torrozo.Semi.Compiler
             else if (format == SECsFormat.U8)
             {
                if (arrayUlong == null)
-                  arrayUlong = new ulong[(dataBytes.Length / longSize)];
+                  arrayUlong = new ulong[(dataBytes.Length / elementSize)];
 
                object value = System.BitConverter.ToUInt64(workBytes, 0);
                str.Append(value);
@@ -1637,7 +1637,7 @@ namespace Torrozo.Semi.Compiler
                results[1] = arrayUlong;
             }
 
-            i = i + longSize;
+            i = i + elementSize;
             j = j + 1;
 
          }
@@ -1651,15 +1651,15 @@ namespace Torrozo.Semi.Compiler
       /// example, 0x41 = 01000001 gives "010000", which is Ascii, and "01", which means one length
       /// byte. When the length bits are "00", byteCount is left at the caller's current value.
       /// </summary>
-      private SECsFormat GetFormatType(byte body, ref int byteCount)
+      private SECsFormat GetFormatType(byte formatByte, ref int byteCount)
       {
-         byte[] by = new byte[] { body };
+         byte[] by = new byte[] { formatByte };
          System.Collections.BitArray ba = new System.Collections.BitArray(by);
 
-         string bits01 = GetBitString(ba, 6, 8);
+         string lengthBits = GetBitString(ba, 6, 8);
 
 
-         switch (bits01)
+         switch (lengthBits)
          {
             case "01":
                byteCount = 1;
@@ -2088,11 +2088,11 @@ namespace Torrozo.Semi.Compiler
 
          while (bodyCursor < messageBytes.Length)
          {
-            int operand = 0;
+            int itemsRead = 0;
 
-            byte body = messageBytes[bodyCursor];
+            byte formatByte = messageBytes[bodyCursor];
 
-            SECsFormat format = GetFormatType(body, ref byteCount);
+            SECsFormat format = GetFormatType(formatByte, ref byteCount);
             bodyCursor++;
 
             if (format == SECsFormat.List)
@@ -2115,9 +2115,9 @@ namespace Torrozo.Semi.Compiler
                item.Add();
                item[item.Count - 1].Format = format;
                SECsDataItem dataItem = item[item.Count - 1];
-               // The recursion advances bodyCursor past every child and leaves operand equal to
+               // The recursion advances bodyCursor past every child and leaves itemsRead equal to
                // the number of children it consumed.
-               GetPrimaryRawData(dataItem, messageBytes, ref bodyCursor, ref operand, ref len);
+               GetPrimaryRawData(dataItem, messageBytes, ref bodyCursor, ref itemsRead, ref len);
 
                smlLogger.Unindent();
                System.Diagnostics.Trace.Unindent();
@@ -2130,8 +2130,8 @@ namespace Torrozo.Semi.Compiler
                {
                   // Parsing stops at an unknown format. Items decoded before it stay in the
                   // message, and the partly filled message is still dispatched by ProcessInStream.
-                  SECsTracer.Warning("Unrecognized format [" + body.ToString() + "] sent by equipment in the primary message! Thread is aborted");
-                  On_Error(new SECsErrorEventArgs("Unrecognized format [" + body.ToString() + "] sent by equipment in the primary message! Thread is aborted"));
+                  SECsTracer.Warning("Unrecognized format [" + formatByte.ToString() + "] sent by equipment in the primary message! Thread is aborted");
+                  On_Error(new SECsErrorEventArgs("Unrecognized format [" + formatByte.ToString() + "] sent by equipment in the primary message! Thread is aborted"));
                   return;
                }
 
@@ -2230,10 +2230,10 @@ namespace Torrozo.Semi.Compiler
                message.DataItem.Add(item);
             }
 
-            // This is where a scalar's value bytes are skipped, since operand stays 0 for scalars
-            // and the check passes whenever len is nonzero. After a list, operand equals the child
+            // This is where a scalar's value bytes are skipped, since itemsRead stays 0 for scalars
+            // and the check passes whenever len is nonzero. After a list, itemsRead equals the child
             // count the recursion consumed, which is normally len, so nothing more is skipped.
-            if (operand != len)
+            if (itemsRead != len)
             {
                bodyCursor += len;
             }
@@ -2260,18 +2260,18 @@ namespace Torrozo.Semi.Compiler
 
 
       //Parses the items of a list
-      private void GetPrimaryRawData(SECsDataItem item, byte[] messageBytes, ref long bodyCursor, ref int operand, ref long elements)
+      private void GetPrimaryRawData(SECsDataItem item, byte[] messageBytes, ref long bodyCursor, ref int itemsRead, ref long elements)
       {
          long len = 0;
          int byteCount = 1;
 
-         while (bodyCursor < messageBytes.Length && operand < elements)
+         while (bodyCursor < messageBytes.Length && itemsRead < elements)
          {
-            int subOperand = 0;
+            int subItemsRead = 0;
 
-            byte body = messageBytes[bodyCursor];
+            byte formatByte = messageBytes[bodyCursor];
 
-            SECsFormat format = GetFormatType(body, ref byteCount);
+            SECsFormat format = GetFormatType(formatByte, ref byteCount);
 
             if (format == SECsFormat.List)
             {
@@ -2291,25 +2291,25 @@ namespace Torrozo.Semi.Compiler
                item.Add();
                item[item.Count - 1].Format = format;
                SECsDataItem dataItem = item[item.Count - 1];
-               GetPrimaryRawData(dataItem, messageBytes, ref bodyCursor, ref subOperand, ref len);
+               GetPrimaryRawData(dataItem, messageBytes, ref bodyCursor, ref subItemsRead, ref len);
 
                smlLogger.Unindent();
                System.Diagnostics.Trace.Unindent();
                smlLogger.WriteLine(">");
                SECsTracer.WriteLine(">");
 
-               operand = operand + 1;
+               itemsRead = itemsRead + 1;
             }
             else
             {
 
                if (format == SECsFormat.UNRECOGNIZE_FORMAT)
                {
-                  On_Error(new SECsErrorEventArgs("Unrecognized format [" + body.ToString() + "] sent by equipment in the primary message! Thread is aborted"));
+                  On_Error(new SECsErrorEventArgs("Unrecognized format [" + formatByte.ToString() + "] sent by equipment in the primary message! Thread is aborted"));
                   return;
                }
 
-               operand = operand + 1;
+               itemsRead = itemsRead + 1;
                bodyCursor = bodyCursor + 1;
 
                CheckRemaining(messageBytes, bodyCursor, byteCount);
@@ -2399,9 +2399,9 @@ namespace Torrozo.Semi.Compiler
                item.Add(dataItem);
             }
 
-            // Scalars leave subOperand at 0, so the value's len bytes are skipped here. For a
-            // nested list, subOperand equals the child count, so nothing more is skipped.
-            if (subOperand != len)
+            // Scalars leave subItemsRead at 0, so the value's len bytes are skipped here. For a
+            // nested list, subItemsRead equals the child count, so nothing more is skipped.
+            if (subItemsRead != len)
             {
                bodyCursor += len;
             }
