@@ -2652,7 +2652,7 @@ namespace Torrozo.Semi.Compiler
          }
 
          byte[] header = new byte[10];
-         byte[] messageHeader = new byte[4];
+         byte[] lengthPrefix = new byte[4];
          int totalLength = 0;
 
          // BitConverter gives little-endian bytes; reversing them puts the device id's high byte
@@ -2709,31 +2709,31 @@ namespace Torrozo.Semi.Compiler
 
          // The 4-byte big-endian length prefix counts the 10-byte header plus the body, but not
          // itself. For example, a 20-byte body gives a prefix of 30.
-         messageHeader = BitConverter.GetBytes((totalLength + header.Length));
-         messageHeader = reverse(messageHeader);
+         lengthPrefix = BitConverter.GetBytes((totalLength + header.Length));
+         lengthPrefix = reverse(lengthPrefix);
 
-         byte[] temp = new byte[header.Length + messageHeader.Length + totalLength];
-         Array.Copy(messageHeader, 0, temp, 0, messageHeader.Length);
-         Array.Copy(header, 0, temp, 4, header.Length);
+         byte[] frame = new byte[header.Length + lengthPrefix.Length + totalLength];
+         Array.Copy(lengthPrefix, 0, frame, 0, lengthPrefix.Length);
+         Array.Copy(header, 0, frame, 4, header.Length);
 
          // The body starts at offset 14, after the 4-byte length prefix and the 10-byte header.
-         int tempLength = 14;
+         int offset = 14;
 
          for (int i = 0; i < outList.Count; i++)
          {
             byte[] result = (byte[])outList[i];
-            Array.Copy(result, 0, temp, tempLength, result.Length);
-            tempLength += result.Length;
+            Array.Copy(result, 0, frame, offset, result.Length);
+            offset += result.Length;
          }
 
-         RawMessage mMessage = new RawMessage(temp);
+         RawMessage rawMessage = new RawMessage(frame);
 
-         transaction.Id = mMessage.TransactionID;
+         transaction.Id = rawMessage.TransactionID;
 
 
          if (secsServer.IsConnected())
          {
-            secsServer.SendSECSData(mMessage);
+            secsServer.SendSECSData(rawMessage);
          }
          else
          {
@@ -2758,7 +2758,7 @@ namespace Torrozo.Semi.Compiler
       private RawMessage GetRawOutStream(SECsTransaction transaction, bool sync, bool autoGenerateTransactionId)
       {
          byte[] header = new byte[10];
-         byte[] messageHeader = new byte[4];
+         byte[] lengthPrefix = new byte[4];
          int totalLength = 0;
 
          byte[] id = BitConverter.GetBytes(this.DeviceId);
@@ -2827,14 +2827,14 @@ namespace Torrozo.Semi.Compiler
          smlLogger.WriteSeparator();
          SECsTracer.WriteLine("");
 
-         messageHeader = BitConverter.GetBytes((totalLength + header.Length));
-         messageHeader = reverse(messageHeader);
+         lengthPrefix = BitConverter.GetBytes((totalLength + header.Length));
+         lengthPrefix = reverse(lengthPrefix);
 
-         byte[] temp = new byte[header.Length + messageHeader.Length + totalLength];
-         Array.Copy(messageHeader, 0, temp, 0, messageHeader.Length);
-         Array.Copy(header, 0, temp, 4, header.Length);
+         byte[] frame = new byte[header.Length + lengthPrefix.Length + totalLength];
+         Array.Copy(lengthPrefix, 0, frame, 0, lengthPrefix.Length);
+         Array.Copy(header, 0, frame, 4, header.Length);
 
-         int tempLength = 14;
+         int offset = 14;
 
          byte[] result;
 
@@ -2846,14 +2846,14 @@ namespace Torrozo.Semi.Compiler
             // checking.
             if (result != null)
             {
-               Array.Copy(result, 0, temp, tempLength, result.Length);
-               tempLength += result.Length;
+               Array.Copy(result, 0, frame, offset, result.Length);
+               offset += result.Length;
             }
          }
 
-         RawMessage mMessage = new RawMessage(temp);
+         RawMessage rawMessage = new RawMessage(frame);
 
-         transaction.Id = mMessage.TransactionID;
+         transaction.Id = rawMessage.TransactionID;
 
          SECsTracer.Verbose("End TransactionID: " + transaction.Id.ToString());
 
@@ -2862,7 +2862,7 @@ namespace Torrozo.Semi.Compiler
             secsServer.TriggerTransactionTimer(transaction.Id);
          }
 
-         return mMessage;
+         return rawMessage;
       }
 
       /// <summary>
@@ -2875,9 +2875,9 @@ namespace Torrozo.Semi.Compiler
       {
          if (secsServer.IsConnected())
          {
-            RawMessage mMessage = GetRawOutStream(transaction, sync,autoGenerateTransactionId);
-            mMessage.NeedSecondaryEvent = true;
-            secsServer.SendSECSData(mMessage);
+            RawMessage rawMessage = GetRawOutStream(transaction, sync,autoGenerateTransactionId);
+            rawMessage.NeedSecondaryEvent = true;
+            secsServer.SendSECSData(rawMessage);
 
          }
          else
