@@ -74,34 +74,34 @@ namespace Torrozo.Semi.Compiler.Common
         private void ParseBuffer()
         {
             byte[] theBufferLength = new byte[4];
-            byte[] theNotLengthBuffer = new byte[10];
-            byte[] theSecsBuffer = new byte[this.rawBuffer.Length - theNotLengthBuffer.Length - theBufferLength.Length];
+            byte[] theHeaderBuffer = new byte[10];
+            byte[] theSecsBuffer = new byte[this.rawBuffer.Length - theHeaderBuffer.Length - theBufferLength.Length];
             byte[] theTransIDBuffer = new byte[2];
             byte[] theMsgLengthBuffer = new byte[4];
             Array.Copy(this.rawBuffer, theBufferLength, theBufferLength.Length);
-            Array.Copy(this.rawBuffer, theBufferLength.Length, theNotLengthBuffer, 0, theNotLengthBuffer.Length);
+            Array.Copy(this.rawBuffer, theBufferLength.Length, theHeaderBuffer, 0, theHeaderBuffer.Length);
 
             if (theSecsBuffer.Length > 0)
             {
-                Array.Copy(this.rawBuffer, theNotLengthBuffer.Length + theBufferLength.Length, theSecsBuffer, 0, theSecsBuffer.Length);
+                Array.Copy(this.rawBuffer, theHeaderBuffer.Length + theBufferLength.Length, theSecsBuffer, 0, theSecsBuffer.Length);
             }
             
             lengthByte = theBufferLength;
             Array.Copy(lengthByte, 2, theMsgLengthBuffer, 0, 2);
-            theMsgLengthBuffer = insertFrameMessageLengthIntoSECsMessage(lengthByte);
-            header = theNotLengthBuffer;
+            theMsgLengthBuffer = ReverseByte(lengthByte);
+            header = theHeaderBuffer;
             body = theSecsBuffer;
 
             //set the system address (transactionID)
             Array.Copy(header, 8, theTransIDBuffer, 0, 2);
-            theTransIDBuffer = insertFrameMessageLengthIntoSECsMessage(theTransIDBuffer);
+            theTransIDBuffer = ReverseByte(theTransIDBuffer);
 
             this.transactionID = BitConverter.ToUInt16(theTransIDBuffer, 0);
             this.messageLength = BitConverter.ToInt32(theMsgLengthBuffer, 0);
-            this.sessionType = (SType)theNotLengthBuffer[5];
+            this.sessionType = (SType)theHeaderBuffer[5];
         }
 
-        private byte[] insertFrameMessageLengthIntoSECsMessage(byte[] buffer)
+        private byte[] ReverseByte(byte[] buffer)
         {
             byte[] theRevertByte = new byte[buffer.Length];
             for (int i = 0; i < buffer.Length; i++)
