@@ -525,7 +525,7 @@ namespace Torrozo.Semi.Compiler
       private void ConvertOutValue(SECsDataItem dataItem, ref byte[] bFormat, ref byte[] bLength, ref byte[] bData, ref string dataString)
       {
 
-         byte[] aBytes = null;
+         byte[] formatBytes = null;
          dataString = "";
 
          switch (dataItem.Format)
@@ -534,7 +534,7 @@ namespace Torrozo.Semi.Compiler
                // Each format code has its length-byte field preset to 01, meaning one length byte.
                // The length block further down rewrites those two bits when the data is longer.
                bFormat = new byte[] { 0x41 };
-               aBytes = bFormat;
+               formatBytes = bFormat;
                if (dataItem.Value != null)
                {
                   bData = System.Text.Encoding.ASCII.GetBytes((string)dataItem.Value);
@@ -549,7 +549,7 @@ namespace Torrozo.Semi.Compiler
 
             case SECsFormat.Binary:
                bFormat = new byte[] { 0x21 };
-               aBytes = bFormat;
+               formatBytes = bFormat;
                if (dataItem.Value != null)
                {
                   bData = (byte[])dataItem.Value;
@@ -564,7 +564,7 @@ namespace Torrozo.Semi.Compiler
             case SECsFormat.Boolean:
                {
                   bFormat = new byte[] { 0x25 };
-                  aBytes = bFormat;
+                  formatBytes = bFormat;
                   // Booleans are written one byte each. A true scalar is sent as 0xFF; false comes
                   // from BitConverter as a single 0 byte, and reversing one byte leaves it
                   // unchanged.
@@ -617,7 +617,7 @@ namespace Torrozo.Semi.Compiler
             case SECsFormat.F4:
                {
                   bFormat = new byte[] { 0x91 };
-                  aBytes = bFormat;
+                  formatBytes = bFormat;
 
                   if (dataItem.Value != null)
                   {
@@ -668,7 +668,7 @@ namespace Torrozo.Semi.Compiler
             case SECsFormat.F8:
                {
                   bFormat = new byte[] { 0x81 };
-                  aBytes = bFormat;
+                  formatBytes = bFormat;
 
                   if (dataItem.Value != null)
                   {
@@ -716,7 +716,7 @@ namespace Torrozo.Semi.Compiler
             case SECsFormat.I1:
                {
                   bFormat = new byte[] { 0x65 };
-                  aBytes = bFormat;
+                  formatBytes = bFormat;
 
                   if (dataItem.Value != null)
                   {
@@ -770,7 +770,7 @@ namespace Torrozo.Semi.Compiler
             case SECsFormat.I2:
                {
                   bFormat = new byte[] { 0x69 };
-                  aBytes = bFormat;
+                  formatBytes = bFormat;
 
                   if (dataItem.Value != null)
                   {
@@ -818,7 +818,7 @@ namespace Torrozo.Semi.Compiler
             case SECsFormat.I4:
                {
                   bFormat = new byte[] { 0x71 };
-                  aBytes = bFormat;
+                  formatBytes = bFormat;
 
                   if (dataItem.Value != null)
                   {
@@ -866,7 +866,7 @@ namespace Torrozo.Semi.Compiler
             case SECsFormat.I8:
                {
                   bFormat = new byte[] { 0x61 };
-                  aBytes = bFormat;
+                  formatBytes = bFormat;
 
                   if (dataItem.Value != null)
                   {
@@ -914,7 +914,7 @@ namespace Torrozo.Semi.Compiler
             case SECsFormat.U1:
                {
                   bFormat = new byte[] { 0xA5 };
-                  aBytes = bFormat;
+                  formatBytes = bFormat;
 
                   if (dataItem.Value != null)
                   {
@@ -970,7 +970,7 @@ namespace Torrozo.Semi.Compiler
             case SECsFormat.U2:
                {
                   bFormat = new byte[] { 0xA9 };
-                  aBytes = bFormat;
+                  formatBytes = bFormat;
 
                   if (dataItem.Value != null)
                   {
@@ -1018,7 +1018,7 @@ namespace Torrozo.Semi.Compiler
             case SECsFormat.U4:
                {
                   bFormat = new byte[] { 0xB1 };
-                  aBytes = bFormat;
+                  formatBytes = bFormat;
 
                   if (dataItem.Value != null)
                   {
@@ -1066,7 +1066,7 @@ namespace Torrozo.Semi.Compiler
             case SECsFormat.U8:
                {
                   bFormat = new byte[] { 0xA1 };
-                  aBytes = bFormat;
+                  formatBytes = bFormat;
 
                   if (dataItem.Value != null)
                   {
@@ -1119,12 +1119,12 @@ namespace Torrozo.Semi.Compiler
          {
             int length;
             int numBytes;
-            byte[] temp;
+            byte[] intBytes;
             length = bData.Length;
 
-            temp = System.BitConverter.GetBytes(length);
+            intBytes = System.BitConverter.GetBytes(length);
 
-            numBytes = temp.Length;
+            numBytes = intBytes.Length;
             // SECS item lengths take 1, 2 or 3 bytes. The limits are 255 for one byte, 65535 for
             // two, and anything larger uses three. For example, 300 data bytes gives numBytes 2.
             if (bData.Length <= 255)
@@ -1144,29 +1144,29 @@ namespace Torrozo.Semi.Compiler
             // BitConverter output is little-endian on this platform, so the low-order bytes come
             // first and are kept. For 300 the bytes are {0x2C,0x01,0,0}; keeping two gives
             // {0x2C,0x01}, and after reversing they become {0x01,0x2C} on the wire.
-            Array.Copy(temp, 0, rLength, 0, numBytes);
+            Array.Copy(intBytes, 0, rLength, 0, numBytes);
 
             bLength = rLength;
             bLength = reverse(bLength);
 
             //set length!
-            System.Collections.BitArray tempBa = new System.Collections.BitArray(aBytes);
+            System.Collections.BitArray formatBits = new System.Collections.BitArray(formatBytes);
             if (numBytes == 2)
             {
-               tempBa[0] = false;
-               tempBa[1] = true;
+               formatBits[0] = false;
+               formatBits[1] = true;
             }
             else if (numBytes == 3)
             {
-               tempBa[0] = true;
-               tempBa[1] = true;
+               formatBits[0] = true;
+               formatBits[1] = true;
             }
 
             // GetBitString reads the bits most significant first. For the Ascii code 0x41 with two
             // length bytes, the string is "01000010", and the new format byte is 0x42.
-            Bits bits = new Bits(GetBitString(tempBa, 0, 8));
-            aBytes = new byte[] { (byte)bits.ToInt() };
-            bFormat = aBytes;
+            Bits bits = new Bits(GetBitString(formatBits, 0, 8));
+            formatBytes = new byte[] { (byte)bits.ToInt() };
+            bFormat = formatBytes;
          }
          else
          {
