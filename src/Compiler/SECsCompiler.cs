@@ -1221,9 +1221,9 @@ namespace Torrozo.Semi.Compiler
       /// </summary>
       private void GetStreamFunction(byte[] header, ref int stream, ref int function, ref bool needReply)
       {
-         byte[] temp = new byte[] { header[2] };
+         byte[] streamByte = new byte[] { header[2] };
 
-         System.Collections.BitArray ba = new System.Collections.BitArray(temp);
+         System.Collections.BitArray ba = new System.Collections.BitArray(streamByte);
          needReply = ba[7];
 
          if (needReply)
@@ -1856,19 +1856,19 @@ namespace Torrozo.Semi.Compiler
                   {
                      if (item[i].Value != null)
                      {
-                        byte[] temp = (byte[])item[i].Value;
+                        byte[] binaryValue = (byte[])item[i].Value;
 
-                        if (temp.Length > 100000) //truncate message if it is too long
+                        if (binaryValue.Length > 100000) //truncate message if it is too long
                         {
-                           smlLogger.WriteLine("<" + GetFormatString(item[i].Format) + "[" + temp.Length.ToString() + "] Message too long (truncated)>");
-                           SECsTracer.WriteLine("<" + GetFormatString(item[i].Format) + "[" + temp.Length.ToString() + "] Message too long (truncated)>");
+                           smlLogger.WriteLine("<" + GetFormatString(item[i].Format) + "[" + binaryValue.Length.ToString() + "] Message too long (truncated)>");
+                           SECsTracer.WriteLine("<" + GetFormatString(item[i].Format) + "[" + binaryValue.Length.ToString() + "] Message too long (truncated)>");
                         }
                         else
                         {
-                           smlLogger.WriteLine("<" + GetFormatString(item[i].Format) + "[" + temp.Length.ToString() + "] "
-                              + System.BitConverter.ToString(temp).Replace("-", " ") + ">");
-                           SECsTracer.WriteLine("<" + GetFormatString(item[i].Format) + "[" + temp.Length.ToString() + "] "
-                              + System.BitConverter.ToString(temp).Replace("-", " ") + ">");
+                           smlLogger.WriteLine("<" + GetFormatString(item[i].Format) + "[" + binaryValue.Length.ToString() + "] "
+                              + System.BitConverter.ToString(binaryValue).Replace("-", " ") + ">");
+                           SECsTracer.WriteLine("<" + GetFormatString(item[i].Format) + "[" + binaryValue.Length.ToString() + "] "
+                              + System.BitConverter.ToString(binaryValue).Replace("-", " ") + ">");
                         }
                      }
                      else
@@ -2018,19 +2018,19 @@ namespace Torrozo.Semi.Compiler
                      }
                      else if (item[i].Format == SECsFormat.Binary)
                      {
-                        byte[] temp = (byte[])item[i].Value;
+                        byte[] binaryValue = (byte[])item[i].Value;
 
-                        if (temp.Length > 100000) //truncate message if it is too long
+                        if (binaryValue.Length > 100000) //truncate message if it is too long
                         {
-                           smlLogger.WriteLine("<" + GetFormatString(item[i].Format) + "[" + temp.Length.ToString() + "] Message too long (truncated)>");
-                           SECsTracer.WriteLine("<" + GetFormatString(item[i].Format) + "[" + temp.Length.ToString() + "] Message too long (truncated)>");
+                           smlLogger.WriteLine("<" + GetFormatString(item[i].Format) + "[" + binaryValue.Length.ToString() + "] Message too long (truncated)>");
+                           SECsTracer.WriteLine("<" + GetFormatString(item[i].Format) + "[" + binaryValue.Length.ToString() + "] Message too long (truncated)>");
                         }
                         else
                         {
-                           smlLogger.WriteLine("<" + GetFormatString(item[i].Format) + "[" + temp.Length.ToString() + "] "
-                              + System.BitConverter.ToString(temp).Replace("-", " ") + ">");
-                           SECsTracer.WriteLine("<" + GetFormatString(item[i].Format) + "[" + temp.Length.ToString() + "] "
-                              + System.BitConverter.ToString(temp).Replace("-", " ") + ">");
+                           smlLogger.WriteLine("<" + GetFormatString(item[i].Format) + "[" + binaryValue.Length.ToString() + "] "
+                              + System.BitConverter.ToString(binaryValue).Replace("-", " ") + ">");
+                           SECsTracer.WriteLine("<" + GetFormatString(item[i].Format) + "[" + binaryValue.Length.ToString() + "] "
+                              + System.BitConverter.ToString(binaryValue).Replace("-", " ") + ">");
                         }
                      }
                      else
