@@ -1790,8 +1790,7 @@ namespace Torrozo.Semi.Compiler
                // A list is written as format byte 0x01, 0x02 or 0x03, meaning list with one, two
                // or three length bytes, followed by the child count in that many bytes, high first.
                int countBytes = item[i].Count > 65535 ? 3 : item[i].Count > 255 ? 2 : 1;
-               byte[] list = { (byte)countBytes };
-               itemHeaderFormat = list;
+               itemHeaderFormat = new byte[] { (byte)countBytes };
 
                byte[] l = new byte[countBytes];
                Array.Copy(reverse(BitConverter.GetBytes(item[i].Count)), 4 - countBytes, l, 0, countBytes);
@@ -1949,8 +1948,7 @@ namespace Torrozo.Semi.Compiler
             if (item[i].Format == SECsFormat.List)
             {
                int countBytes = item[i].Count > 65535 ? 3 : item[i].Count > 255 ? 2 : 1;
-               byte[] list = { (byte)countBytes };
-               itemHeaderFormat = list;
+               itemHeaderFormat = new byte[] { (byte)countBytes };
 
                byte[] l = new byte[countBytes];
                Array.Copy(reverse(BitConverter.GetBytes(item[i].Count)), 4 - countBytes, l, 0, countBytes);
